@@ -84,11 +84,11 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            transform = new Transform();
+            transform = Array.IndexOf(types, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
             transform.Attach(this);
             components.Add(transform);
             Engine.Register(this);
-            foreach (var t in types) AddComponent(t);
+            foreach (var t in types) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
         internal GameObject(string name, Transform t)
         {

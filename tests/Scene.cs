@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>Drives a scene as the start does: builds it as scene 0, holds input, runs frames at 60 a second.</summary>
+public static class Scene
+{
+    public static void Load(Action build)
+    {
+        Time.timeScale = 1f;
+        Time.fixedDeltaTime = 0.02f;
+        UnityEngine.Random.InitState(1);
+        Engine.RegisterScene(0, "Level", build);
+        Engine.LoadScene(0);
+        Input.Hold(new KeyCode[0]);
+    }
+
+    /// <summary>Holds the keys (and mouse movement) and runs frames for the given seconds.</summary>
+    public static void Run(float seconds, params KeyCode[] keys) => Run(seconds, Vector2.zero, keys);
+
+    public static void Run(float seconds, Vector2 mouse, params KeyCode[] keys)
+    {
+        Input.Hold(keys, mouse);
+        Engine.Run(seconds);
+    }
+
+    /// <summary>Holds the keys for one frame, then lets go for one frame: a press and release.</summary>
+    public static void Tap(params KeyCode[] keys)
+    {
+        Run(1f / 60f, keys);
+        Run(1f / 60f);
+    }
+
+    public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
+}
