@@ -35,9 +35,9 @@ public static class Level
         var door = Door(new Vector3(-10, 0, -10));
         Lock(new Vector3(-8, 1, -12), door, chest, KeyItem.KeyColor.Red);
         Key(new Vector3(-4, 0.2f, -6), KeyItem.KeyColor.Red);
-        Pickup<HealthPickup>(new Vector3(3, 0.25f, -3));
-        Pickup<StaminaPickup>(new Vector3(4, 0.25f, -3));
-        Pickup<ChargePickup>(new Vector3(5, 0.25f, -3));
+        Pickup<HealthPickup>(new Vector3(4, 0.25f, 3));
+        Pickup<StaminaPickup>(new Vector3(5, 0.25f, 3));
+        Pickup<ChargePickup>(new Vector3(6, 0.25f, 3));
         Crate(new Vector3(-3, 0.5f, 4));
         KillZone(new Vector3(20, 0.5f, -20));
         Teleport(new Vector3(-20, 1, -20), new Vector3(0, 0, 25));

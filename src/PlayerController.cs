@@ -398,11 +398,6 @@ public class PlayerController : MonoBehaviour
         HandleDamageShake();
         HandleCameraCollision();
         ApplyCamera();
-        
-        // Read by HandleMovement on the next frame as the previous frame's ground state. It must
-        // be taken after controller.Move, or landing detection never sees the
-        // not-grounded-to-grounded change.
-        wasGrounded = controller.isGrounded;
     }
     
     /// <summary>
@@ -706,6 +701,12 @@ public class PlayerController : MonoBehaviour
         }
         
         finalMove.y = verticalVelocity;
+        
+        // Read by HandleMovement on the next frame as the previous frame's ground state. It must
+        // be taken before controller.Move: taken after it, it always equals the isGrounded that
+        // the next frame reads, and landing detection never sees the not-grounded-to-grounded
+        // change.
+        wasGrounded = controller.isGrounded;
         
         if (controller.enabled)
         {

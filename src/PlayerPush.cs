@@ -59,14 +59,14 @@ public class PlayerPush : MonoBehaviour
         // Берем направление, куда бежит игрок, но убираем вертикаль (чтобы не взлетать)
         Vector3 pushDir = new Vector3(hit.moveDirection.x, 0, hit.moveDirection.z);
         
-        // Impulse is divided by mass, so a 10 kg box gets a fifth of the velocity change of a 2 kg
-        // one at the same power; bodies over maxPushMass get nothing.
+        // The velocity change is power divided by mass, so a 10 kg box gets a fifth of the velocity
+        // change of a 2 kg one at the same power; bodies over maxPushMass get nothing.
         float power = pushPower;
         // Если бежим (Shift), толчок сильнее
         if (playerController != null && playerController.IsRunning)
             power *= runPushMultiplier;
 
-        // Применяем силу (ForceMode.Impulse — мгновенный толчок)
-        body.AddForce(pushDir * power / body.mass, ForceMode.Impulse);
+        // Применяем толчок как изменение скорости (power / mass), масса не делится второй раз
+        body.AddForce(pushDir * power / body.mass, ForceMode.VelocityChange);
     }
 }

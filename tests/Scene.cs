@@ -31,5 +31,12 @@ public static class Scene
         Run(1f / 60f);
     }
 
+    /// <summary>Runs frames one at a time, calling back after each.</summary>
+    public static void Frames(float seconds, Action each, params KeyCode[] keys)
+    {
+        Input.Hold(keys);
+        for (int i = 0; i < Mathf.RoundToInt(seconds * 60f); i++) { Engine.Step(1f / 60f); each(); }
+    }
+
     public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
 }

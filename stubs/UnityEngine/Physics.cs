@@ -239,19 +239,33 @@ namespace UnityEngine
         public CollisionFlags collisionFlags { get; private set; }
         internal override Shape Shape => CapsuleShape(center, radius, height, 1);
 
+        /// <summary>Moves in an up, a side and a down pass, as the engine's controller does, sliding along what it hits.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
             Vector3 start = transform.position;
             var flags = CollisionFlags.None;
-            float cosSlope = Mathf.Cos(slopeLimit * Mathf.Deg2Rad);
             var hits = new List<ControllerColliderHit>();
+            var side = new Vector3(motion.x, 0, motion.z);
+            foreach (var pass in new[] { new Vector3(0, Mathf.Max(0, motion.y), 0), side, new Vector3(0, Mathf.Min(0, motion.y), 0) })
+                if (pass != Vector3.zero) flags |= Pass(pass, hits);
+            isGrounded = (flags & CollisionFlags.Below) != 0;
+            collisionFlags = flags;
+            velocity = Time.deltaTime > 0 ? (transform.position - start) / Time.deltaTime : Vector3.zero;
+            foreach (var h in hits) Engine.SendToObject(gameObject, "OnControllerColliderHit", h);
+            return flags;
+        }
+
+        CollisionFlags Pass(Vector3 motion, List<ControllerColliderHit> hits)
+        {
+            var flags = CollisionFlags.None;
+            float cosSlope = Mathf.Cos(slopeLimit * Mathf.Deg2Rad);
             Vector3 remaining = motion;
             int steps = Mathf.Max(1, Mathf.CeilToInt(motion.magnitude / Mathf.Max(0.05f, radius * 0.5f)));
             for (int i = 0; i < steps; i++)
             {
-                transform.position += remaining / (steps - i);
                 Vector3 moved = remaining / (steps - i);
+                transform.position += moved;
                 remaining -= moved;
                 for (int iter = 0; iter < 4; iter++)
                 {
@@ -265,15 +279,11 @@ namespace UnityEngine
                         float into = Vector3.Dot(remaining, n);
                         if (into < 0) remaining -= n * into;
                         if (!hits.Any(h => h.collider == other))
-                            hits.Add(new ControllerColliderHit { controller = this, collider = other, normal = n, point = other.Shape.Closest(transform.position), moveDirection = motion.normalized, moveLength = motion.magnitude });
+                            hits.Add(new ControllerColliderHit { controller = this, collider = other, normal = n, point = other.Shape.Closest(transform.position + center), moveDirection = motion.normalized, moveLength = motion.magnitude });
                     }
                     if (!any) break;
                 }
             }
-            isGrounded = (flags & CollisionFlags.Below) != 0;
-            collisionFlags = flags;
-            velocity = Time.deltaTime > 0 ? (transform.position - start) / Time.deltaTime : Vector3.zero;
-            foreach (var h in hits) Engine.SendToObject(gameObject, "OnControllerColliderHit", h);
             return flags;
         }
 
