@@ -148,7 +148,7 @@ public static class Level
             .Set("playerCamera", camGo.transform)
             .Set("grappleLayer", (LayerMask)LayerMask.GetMask("Grapple")).Set("pickupLayer", (LayerMask)LayerMask.GetMask("Pickup"))
             .Set("enemyLayer", (LayerMask)LayerMask.GetMask("Enemy")).Set("chestLayer", (LayerMask)LayerMask.GetMask("Chest"))
-            .Set("tongueTipPrefab", Prefab(GameObject.CreatePrimitive(PrimitiveType.Sphere)));
+            .Set("tongueTipPrefab", TongueTipPrefab());
         Fill(go.AddComponent<PlayerEffects>());
         go.AddComponent<PlayerPush>();
         go.AddComponent<PlayerDeathSystem>();
@@ -162,6 +162,9 @@ public static class Level
         var hud = new GameObject("HUD", typeof(RectTransform));
         hud.layer = LayerMask.NameToLayer("UI");
         var canvas = hud.AddComponent<Canvas>();
+        // An overlay canvas covers the screen, its pivot at the screen's centre.
+        ((RectTransform)hud.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        hud.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         var t = hud.transform;
         Fill(Ui<HealthUI>(t, "Health"));
         Fill(Ui<StaminaUI>(t, "Stamina"));
@@ -349,6 +352,15 @@ public static class Level
     // ---------------- prefabs ----------------
 
     public static GameObject Prefab(GameObject go) => Engine.MakePrefab(go);
+
+    public static GameObject TongueTipPrefab()
+    {
+        var tip = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        tip.name = "Tongue Tip";
+        tip.transform.localScale = Vector3.one * 0.1f;
+        UnityEngine.Object.DestroyImmediate(tip.GetComponent<Collider>());
+        return Prefab(tip);
+    }
 
     public static GameObject HitEffectPrefab()
     {

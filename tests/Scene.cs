@@ -38,5 +38,10 @@ public static class Scene
         for (int i = 0; i < Mathf.RoundToInt(seconds * 60f); i++) { Engine.Step(1f / 60f); each(); }
     }
 
+    /// <summary>Asserts two colours agree within a small tolerance (UI colours ease toward their targets).</summary>
+    public static void Near(Color expected, Color actual, float tolerance = 0.02f) =>
+        Xunit.Assert.True(Mathf.Abs(expected.r - actual.r) < tolerance && Mathf.Abs(expected.g - actual.g) < tolerance &&
+                          Mathf.Abs(expected.b - actual.b) < tolerance && Mathf.Abs(expected.a - actual.a) < tolerance, $"expected {expected}, got {actual}");
+
     public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
 }
