@@ -171,7 +171,7 @@ public static class Level
         Fill(Ui<SpeedEffectUI>(t, "Speed Lines"));
         Fill(Ui<SlowUI>(t, "Slime"));
         Fill(Ui<UIInertia>(t, "Sway"));
-        Fill(Ui<CombatUI>(t, "Combat"));
+        Fill(Ui<CombatUI>(t, "Combat")).Set("combatSystem", UnityEngine.Object.FindFirstObjectByType<PlayerCombatSystem>());
         Fill(Ui<StealthUI>(t, "Stealth"));
         Fill(Ui<NoiseUI>(t, "Noise"));
         Fill(Ui<EnemyTargetUI>(t, "Enemy Target"))
