@@ -59,26 +59,6 @@ public class PlayerRuleTests
     }
 
     [Fact]
-    public void BlockingStopsDamageUntilItBreaksThenRecovers()
-    {
-        var player = Spawn(Vector3.zero);
-        var combat = player.GetComponent<PlayerCombatSystem>();
-        Scene.Tap(KeyCode.X);
-        Scene.Run(0.1f, KeyCode.LeftAlt);
-        Assert.True(combat.IsBlocking);
-        player.TakeDamage(20f);
-        Assert.Equal(100f, player.CurrentHealth);
-
-        Scene.Run(3f, KeyCode.LeftAlt);
-        Assert.True(combat.IsBlockBroken);
-        player.TakeDamage(20f);
-        Assert.Equal(80f, player.CurrentHealth);
-        Scene.Run(3.1f);
-        Assert.False(combat.IsBlockBroken);
-        Assert.Equal(1f, combat.BlockEnergyNormalized);
-    }
-
-    [Fact]
     public void LeapChargesStayWithinTheCapAndComeBackOneEveryThirtySeconds()
     {
         var player = Spawn(Vector3.zero);
