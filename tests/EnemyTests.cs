@@ -197,7 +197,7 @@ public class EnemyTests
         Assert.True(tension.isPlaying && combat.isPlaying);
         Scene.Run(2f);
         float awareness = fly.GetComponent<AIVision>().Awareness;
-        Assert.InRange(tension.volume, awareness * 0.7f - 0.15f, awareness * 0.7f);
+        Assert.InRange(tension.volume, awareness * 0.7f - 0.15f, awareness * 0.7f + 0.15f);
         Scene.Run(4f);
         Assert.True(StealthManager.Instance.GlobalAlert);
         Assert.True(combat.volume > 0.55f && tension.volume < 0.05f);

@@ -7,8 +7,7 @@ public static class Scene
 {
     public static void Load(Action build)
     {
-        Time.timeScale = 1f;
-        Time.fixedDeltaTime = 0.02f;
+        Engine.ResetClock();
         UnityEngine.Random.InitState(1);
         Engine.RegisterScene(0, "Level", build);
         Engine.LoadScene(0);
