@@ -394,7 +394,7 @@ namespace UnityEngine
             // A velocity change at the centre becomes an angular one about the hinge.
             speed += Vector3.Dot(Vector3.Cross(arm, dv), worldAxis) / (armLen * armLen) * Mathf.Rad2Deg;
             speed += Vector3.Dot(rb.angChange + rb.torque * dt, worldAxis) * Mathf.Rad2Deg;
-            if (useSpring) speed += (-spring.spring * (state - spring.targetPosition) - spring.damper * speed) * dt / Mathf.Max(1E-3f, rb.Inertia) * 0.05f;
+            if (useSpring) speed += (-spring.spring * (state - spring.targetPosition) - spring.damper * speed) * dt / rb.Inertia;
             speed *= 1f / (1f + rb.angularDamping * dt);
             state += speed * dt;
             if (useLimits)

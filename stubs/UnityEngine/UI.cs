@@ -90,6 +90,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine.Events
 {
+    [Serializable]
     public class UnityEvent
     {
         readonly List<Action> listeners = new List<Action>();
