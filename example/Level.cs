@@ -34,7 +34,8 @@ public static class Level
         var chest = Chest(new Vector3(-6, 0.4f, -14));
         var door = Door(new Vector3(-10, 0, -10));
         Lock(new Vector3(-8, 1, -12), door, chest, KeyItem.KeyColor.Red);
-        Key(new Vector3(-4, 0.2f, -6), KeyItem.KeyColor.Red);
+        Box("Key Pedestal", new Vector3(-8, 0.35f, -4), new Vector3(0.6f, 0.7f, 0.6f));
+        Key(new Vector3(-8, 0.8f, -4), KeyItem.KeyColor.Red);
         Pickup<HealthPickup>(new Vector3(4, 0.25f, 3));
         Pickup<StaminaPickup>(new Vector3(5, 0.25f, 3));
         Pickup<ChargePickup>(new Vector3(6, 0.25f, 3));
@@ -260,14 +261,14 @@ public static class Level
 
     public static LockSystem Lock(Vector3 center, PhysicsDoor door, TreasureChest chest, KeyItem.KeyColor color)
     {
-        var go = Box("Lock", center, new Vector3(0.4f, 0.4f, 0.4f));
+        var go = Box("Lock", center, new Vector3(0.6f, 0.6f, 0.6f));
         return Fill(go.AddComponent<LockSystem>())
             .Set("requiredColor", color).Set("targetDoor", door).Set("targetChest", chest).Set("lockRenderer", go.GetComponent<Renderer>());
     }
 
     public static KeyItem Key(Vector3 center, KeyItem.KeyColor color)
     {
-        var go = Box("Key", center, new Vector3(0.3f, 0.1f, 0.1f), "Pickup");
+        var go = Box("Key", center, new Vector3(0.3f, 0.2f, 0.2f), "Pickup");
         go.AddComponent<Rigidbody>().mass = 0.2f;
         var key = go.AddComponent<KeyItem>();
         key.keyColor = color;
