@@ -53,7 +53,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, object> props = new Dictionary<string, object>();
+        Dictionary<string, object> props = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public Material(Shader s) { shader = s; name = s?.name ?? ""; props["_Color"] = Color.white; props["_BaseColor"] = Color.white; }
         public Material(Material m) { shader = m.shader; name = m.name; foreach (var kv in m.props) props[kv.Key] = kv.Value; }
@@ -156,7 +156,7 @@ namespace UnityEngine
     public class Mesh : Object
     {
         Vector3[] verts = new Vector3[0];
-        readonly List<int[]> subMeshes = new List<int[]> { new int[0] };
+        List<int[]> subMeshes = new List<int[]> { new int[0] };
         public Vector3[] vertices { get => verts.ToArray(); set { verts = value.ToArray(); RecalculateBounds(); } }
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
