@@ -73,7 +73,7 @@ public class ClimbTests
         climb = AtWall();
         player = Player(climb);
         Scene.Run(0.1f, KeyCode.Mouse0);
-        player.transform.position = new Vector3(0, 1.2f, 2.5f);
+        player.transform.position = new Vector3(0, 1.2f, 2.3f);      // the wall pulls it in: a real climbing move
         Scene.Run(0.1f, KeyCode.Mouse0);
         Scene.Tap(KeyCode.Space);                                    // no ledge: push off the wall
         Scene.Run(0.3f);

@@ -14,7 +14,6 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency == 0 ? 0f : (float)samples / frequency;
-        public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
         public bool GetData(float[] target, int offset)
@@ -28,7 +27,6 @@ namespace UnityEngine
             return true;
         }
     }
-    public enum AudioClipLoadType { DecompressOnLoad, CompressedInMemory, Streaming }
 
     public class AudioSource : Behaviour
     {
@@ -36,7 +34,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float minDistance { get; set; } = 1f;
@@ -58,7 +55,6 @@ namespace UnityEngine
         public void Play(ulong delay) => Play();
         public void Stop() { playing = false; paused = false; oneShotEnd = -1f; }
         public void Pause() { paused = true; }
-        public void UnPause() { paused = false; }
         public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
         public void PlayOneShot(AudioClip c, float scale)
         {

@@ -34,7 +34,6 @@ namespace UnityEngine.AI
         public bool updateRotation { get; set; } = true;
         public float speed { get; set; } = 3.5f;
         public float stoppingDistance { get; set; }
-        public bool isStopped { get; set; }
         public Vector3 nextPosition { get; set; }
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
         public bool hasPath { get; private set; }
@@ -42,7 +41,6 @@ namespace UnityEngine.AI
         public Vector3 steeringTarget => dest;
         public float remainingDistance => hasPath ? Vector3.Distance(updatePosition ? transform.position : nextPosition, dest) : 0f;
         public bool SetDestination(Vector3 d) { if (!isOnNavMesh) return false; dest = d; hasPath = true; return true; }
-        public void ResetPath() { hasPath = false; }
     }
 }
 

@@ -8,7 +8,6 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -17,8 +16,6 @@ namespace UnityEngine
         [NonSerialized] internal int id = ++nextId;
         [NonSerialized] string objName = "";
         public virtual string name { get => objName; set => objName = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b)
@@ -130,9 +127,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name) =>
             Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        public static GameObject FindWithTag(string tag) =>
-            Engine.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -183,7 +177,6 @@ namespace UnityEngine
                 if (awoken && gameObject.activeInHierarchy) Engine.Send(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => on && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -197,7 +190,6 @@ namespace UnityEngine
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string method) => Engine.CancelInvoke(this, method);
         public bool IsInvoking(string method) => Engine.IsInvoking(this, method);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -241,7 +233,6 @@ namespace UnityEngine
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Matrix4x4 localToWorldMatrix => parentT == null ? Matrix4x4.TRS(lp, lr, ls) : parentT.localToWorldMatrix * Matrix4x4.TRS(lp, lr, ls);
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x != 0 ? a.x / b.x : 0, b.y != 0 ? a.y / b.y : 0, b.z != 0 ? a.z / b.z : 0);
         public Vector3 TransformPoint(Vector3 p) { var q = lp + lr * Vector3.Scale(ls, p); return parentT == null ? q : parentT.TransformPoint(q); }
@@ -276,27 +267,8 @@ namespace UnityEngine
             return cur;
         }
         public void Translate(Vector3 v) => position += rotation * v;
-        public void Translate(Vector3 v, Space space) => position += space == Space.World ? v : rotation * v;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
-        public void Rotate(Vector3 euler, Space space)
-        {
-            var q = Quaternion.Euler(euler);
-            if (space == Space.Self) localRotation = lr * q; else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 euler) => localRotation = lr * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-        public void Rotate(Vector3 axis, float angle, Space space)
-        {
-            if (space == Space.Self) localRotation = lr * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public void LookAt(Transform t) => LookAt(t.position, Vector3.up);
         public void LookAt(Vector3 p) => LookAt(p, Vector3.up);
         public void LookAt(Vector3 p, Vector3 up) { var d = p - position; if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, up); }
@@ -316,5 +288,4 @@ namespace UnityEngine
         }
     }
 
-    public enum Space { World, Self }
 }

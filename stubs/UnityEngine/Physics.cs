@@ -25,8 +25,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
-    public struct ContactPoint { public Vector3 point, normal; }
-
     public class Collision
     {
         public Collider collider { get; internal set; }
@@ -34,10 +32,6 @@ namespace UnityEngine
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
         public Vector3 relativeVelocity { get; internal set; }
-        internal ContactPoint contact;
-        public int contactCount => 1;
-        public ContactPoint[] contacts => new[] { contact };
-        public ContactPoint GetContact(int i) => contact;
     }
 
     public class ControllerColliderHit
@@ -195,7 +189,6 @@ namespace UnityEngine
     public class PhysicsMaterial : Object
     {
         public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
         public float bounciness { get; set; }
     }
 
@@ -230,9 +223,7 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
-        public float skinWidth { get; set; } = 0.08f;
-        public float minMoveDistance { get; set; }
+        public float minMoveDistance { get; set; } = 0.001f;
         public bool detectCollisions { get; set; } = true;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
@@ -243,6 +234,7 @@ namespace UnityEngine
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
+            if (motion.magnitude < minMoveDistance) return collisionFlags;          // too short to move: nothing changes
             Vector3 start = transform.position;
             var flags = CollisionFlags.None;
             var hits = new List<ControllerColliderHit>();
@@ -287,7 +279,6 @@ namespace UnityEngine
             return flags;
         }
 
-        public bool SimpleMove(Vector3 speed) { Move((speed + Physics.gravity) * Time.deltaTime); return isGrounded; }
     }
 
     public class Rigidbody : Component
@@ -329,11 +320,6 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: velChange += f; break;
             }
         }
-        public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(f, mode);
-            AddTorque(Vector3.Cross(pos - worldCenterOfMass, f), mode);
-        }
         public void AddTorque(Vector3 t) => AddTorque(t, ForceMode.Force);
         public void AddTorque(Vector3 t, ForceMode mode)
         {
@@ -344,8 +330,6 @@ namespace UnityEngine
         public void MovePosition(Vector3 p) { transform.position = p; }
         public void MoveRotation(Quaternion r) { transform.rotation = r; }
         public void WakeUp() { }
-        public void Sleep() { linearVelocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public bool IsSleeping() => false;
         internal IEnumerable<Collider> Colliders => gameObject.GetComponentsInChildren<Collider>().Where(c => c.Live && c.attachedRigidbody == this);
 
         /// <summary>Casts the body's colliders along a direction.</summary>
@@ -366,13 +350,10 @@ namespace UnityEngine
     {
         public Vector3 axis { get; set; } = Vector3.right;
         public Vector3 anchor { get; set; }
-        public bool autoConfigureConnectedAnchor { get; set; } = true;
-        public Rigidbody connectedBody { get; set; }
         public bool useLimits { get; set; }
         public JointLimits limits { get; set; }
         public bool useSpring { get; set; }
         public JointSpring spring { get; set; }
-        public bool enableCollision { get; set; }
         public float angle => state;
         public float velocity => speed;
         [NonSerialized] internal bool started;
@@ -583,7 +564,6 @@ namespace UnityEngine
         public static Collider[] OverlapBox(Vector3 c, Vector3 he, Quaternion rot = default, int mask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Overlap(Shape.Box(c, rot.w == 0 && rot.x == 0 && rot.y == 0 && rot.z == 0 ? Quaternion.identity : rot, he), mask, q);
         public static int OverlapBoxNonAlloc(Vector3 c, Vector3 he, Collider[] results, Quaternion rot = default, int mask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(OverlapBox(c, he, rot, mask, q), results);
-        public static Collider[] OverlapCapsule(Vector3 p1, Vector3 p2, float r, int mask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Overlap(Shape.Core(p1, p2, r), mask, q);
 
         public static bool ComputePenetration(Collider a, Vector3 pa, Quaternion ra, Collider b, Vector3 pb, Quaternion rb, out Vector3 direction, out float distance)
         {
@@ -685,12 +665,11 @@ namespace UnityEngine
 
         static void Send(Collider own, Collider other, string msg, Vector3 rel)
         {
-            var point = other.Shape.Closest(own.bounds.center);
             Engine.SendToObject(own.attachedRigidbody?.gameObject ?? own.gameObject, msg,
-                new Collision { collider = other, relativeVelocity = rel, contact = new ContactPoint { point = point, normal = (own.bounds.center - point).normalized } });
+                new Collision { collider = other, relativeVelocity = rel });
             var target = other.attachedRigidbody?.gameObject ?? other.gameObject;
             Engine.SendToObject(target, msg,
-                new Collision { collider = own, relativeVelocity = -rel, contact = new ContactPoint { point = point, normal = (point - own.bounds.center).normalized } });
+                new Collision { collider = own, relativeVelocity = -rel });
         }
 
         static void Triggers()

@@ -8,11 +8,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public static Camera main => Object.FindObjectsByType<Camera>(FindObjectsSortMode.None).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
         float Aspect => (float)Screen.width / Screen.height;
         float TanHalf => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -23,32 +19,27 @@ namespace UnityEngine
             float nx = l.x / (l.z * TanHalf * Aspect), ny = l.y / (l.z * TanHalf);
             return new Vector3((nx + 1f) * 0.5f * Screen.width, (ny + 1f) * 0.5f * Screen.height, l.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
         public Ray ViewportPointToRay(Vector3 v)
         {
             var d = new Vector3((v.x * 2f - 1f) * TanHalf * Aspect, (v.y * 2f - 1f) * TanHalf, 1f);
             return new Ray(transform.position, transform.TransformDirection(d));
         }
         public Ray ScreenPointToRay(Vector3 s) => ViewportPointToRay(new Vector3(s.x / Screen.width, s.y / Screen.height, 0f));
-        public Vector3 ViewportToWorldPoint(Vector3 v) => ViewportPointToRay(v).origin + transform.TransformDirection(new Vector3((v.x * 2f - 1f) * TanHalf * Aspect, (v.y * 2f - 1f) * TanHalf, 1f)) * v.z;
     }
 
     public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public Color color { get; set; } = Color.white;
         public LightType type { get; set; } = LightType.Point;
-        public LightShadows shadows { get; set; }
     }
 
     public class Shader : Object
     {
         static readonly Dictionary<string, Shader> known = new Dictionary<string, Shader>();
         public static Shader Find(string n) { if (!known.TryGetValue(n, out var s)) known[n] = s = new Shader { name = n }; return s; }
-        public static int PropertyToID(string n) => n.GetHashCode();
     }
 
     public class Material : Object
@@ -58,21 +49,12 @@ namespace UnityEngine
         public Material(Shader s) { shader = s; name = s?.name ?? ""; props["_Color"] = Color.white; props["_BaseColor"] = Color.white; }
         public Material(Material m) { shader = m.shader; name = m.name; foreach (var kv in m.props) props[kv.Key] = kv.Value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public Vector2 mainTextureOffset { get; set; }
-        public int renderQueue { get; set; } = 2000;
         public bool HasProperty(string n) => props.ContainsKey(n) || n == "_MainTex" || n == "_EmissionColor";
         public void SetColor(string n, Color c) => props[n] = c;
         public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : Color.clear;
         public void SetFloat(string n, float f) => props[n] = f;
         public float GetFloat(string n) => props.TryGetValue(n, out var v) && v is float f ? f : 0f;
-        public void SetInt(string n, int i) => props[n] = (float)i;
-        public void SetTexture(string n, Texture t) => props[n] = t;
-        public Texture GetTexture(string n) => props.TryGetValue(n, out var v) ? v as Texture : null;
-        public void SetTextureScale(string n, Vector2 s) { if (n == "_MainTex" || n == "_BaseMap") mainTextureScale = s; props[n + "_ST"] = s; }
-        public void EnableKeyword(string k) => props["keyword:" + k] = true;
-        public void DisableKeyword(string k) => props.Remove("keyword:" + k);
     }
 
     public class MaterialPropertyBlock
@@ -132,8 +114,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -149,8 +129,6 @@ namespace UnityEngine
         public int numCapVertices { get; set; }
         public int numCornerVertices { get; set; }
         public void SetPosition(int i, Vector3 p) => points[i] = p;
-        public Vector3 GetPosition(int i) => points[i];
-        public void SetPositions(Vector3[] p) { for (int i = 0; i < Mathf.Min(p.Length, points.Length); i++) points[i] = p[i]; }
     }
 
     public class Mesh : Object
@@ -160,7 +138,6 @@ namespace UnityEngine
         public Vector3[] vertices { get => verts.ToArray(); set { verts = value.ToArray(); RecalculateBounds(); } }
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public int vertexCount => verts.Length;
         public bool isReadable => true;
         public int[] triangles { get => subMeshes.SelectMany(s => s).ToArray(); set { subMeshes.Clear(); subMeshes.Add(value.ToArray()); } }
         public int subMeshCount
@@ -172,23 +149,11 @@ namespace UnityEngine
         public void SetTriangles(int[] t, int sub) { subMeshCount = Mathf.Max(subMeshCount, sub + 1); subMeshes[sub] = t.ToArray(); }
         public void SetTriangles(List<int> t, int sub) => SetTriangles(t.ToArray(), sub);
         public int[] GetTriangles(int sub) => subMeshes[sub].ToArray();
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); }
         public void RecalculateBounds()
         {
             if (verts.Length == 0) { bounds = default; return; }
             var b = new Bounds(verts[0], Vector3.zero); foreach (var v in verts) b.Encapsulate(v); bounds = b;
         }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length]; var t = triangles;
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                var fn = Vector3.Cross(verts[t[i + 1]] - verts[t[i]], verts[t[i + 2]] - verts[t[i]]);
-                n[t[i]] += fn; n[t[i + 1]] += fn; n[t[i + 2]] += fn;
-            }
-            normals = n.Select(v => v.normalized).ToArray();
-        }
-        public void RecalculateTangents() { }
 
         internal static Mesh Primitive(PrimitiveType type)
         {
@@ -233,22 +198,12 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
         Color[] pixels;
         public Texture2D(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
-        public Texture2D(int w, int h, TextureFormat f, bool mip) : this(w, h) { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "white" };
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixels(Color[] c) => pixels = c.ToArray();
         public void Apply() { }
     }
 

@@ -4,25 +4,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
@@ -40,8 +32,6 @@ namespace UnityEngine
         }
     }
 
-    public class Font : Object { }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 }
 
 namespace UnityEngine.UI
@@ -49,7 +39,6 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -58,11 +47,8 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public int fillOrigin { get; set; }
         float fill = 1f;
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
         public bool preserveAspect { get; set; }
@@ -76,16 +62,7 @@ namespace UnityEngine.UI
     {
         public string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
-        public Font font { get; set; }
-        public TextAnchor alignment { get; set; }
     }
-
-    public class Shadow : Behaviour
-    {
-        public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
-        public Vector2 effectDistance { get; set; } = new Vector2(1, -1);
-    }
-    public class Outline : Shadow { }
 }
 
 namespace UnityEngine.Events
@@ -95,20 +72,16 @@ namespace UnityEngine.Events
     {
         readonly List<Action> listeners = new List<Action>();
         public void AddListener(Action a) => listeners.Add(a);
-        public void RemoveListener(Action a) => listeners.Remove(a);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var a in listeners.ToArray()) a(); }
     }
 }
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { Center = 514, Left = 513, Right = 516 }
     public class TMP_Text : UnityEngine.UI.MaskableGraphic
     {
         public string text { get; set; } = "";
         public float fontSize { get; set; } = 36f;
-        public TextAlignmentOptions alignment { get; set; }
     }
     public class TextMeshProUGUI : TMP_Text { }
 }
