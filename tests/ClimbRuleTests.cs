@@ -3,14 +3,7 @@ using Xunit;
 
 public class ClimbRuleTests
 {
-    static WallClimbingSystem AtWall()
-    {
-        WallClimbingSystem climb = null;
-        Scene.Load(() => { Level.Floor(); Level.ClimbWall(new Vector3(0, 0, 3)); Level.GrappleSurface(new Vector3(0, 8, 6)); climb = Level.Player(Vector3.zero).GetComponent<WallClimbingSystem>(); });
-        Scene.Run(0.6f);
-        Scene.Run(0.8f, KeyCode.W);
-        return climb;
-    }
+    static WallClimbingSystem AtWall() => ClimbTests.AtWall(() => Level.GrappleSurface(new Vector3(0, 8, 6)));
 
     static PlayerController Player(Component c) => c.GetComponent<PlayerController>();
 

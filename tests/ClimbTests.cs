@@ -5,7 +5,7 @@ using Xunit;
 public class ClimbTests
 {
     /// <summary>A climbable wall whose face is 2.5 m ahead of the player; the player walks up to it.</summary>
-    static WallClimbingSystem AtWall(System.Action more = null)
+    internal static WallClimbingSystem AtWall(System.Action more = null)
     {
         WallClimbingSystem climb = null;
         Scene.Load(() => { Level.Floor(); Level.ClimbWall(new Vector3(0, 0, 3)); climb = Level.Player(Vector3.zero).GetComponent<WallClimbingSystem>(); more?.Invoke(); });
