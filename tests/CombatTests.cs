@@ -149,20 +149,28 @@ public class CombatTests
     }
 
     [Fact]
-    public void E17_E18_HitEffectsFadeAndGoAndDentsStayThenFade()
+    public void E17_AHitEffectDriftsFadesAndGoes()
     {
         Spawn(() => Level.Wall(new Vector3(0, 1.5f, 2), new Vector3(4, 3, 1)));
         Scene.Tap(KeyCode.X);
         Scene.Tap(KeyCode.Mouse0);
         var effect = GameObject.Find("Hit Effect(Clone)").GetComponent<SpriteRenderer>();
-        var dent = GameObject.Find("Dent(Clone)").GetComponent<SpriteRenderer>();
         var start = effect.transform.position;
         Scene.Run(1.2f);
         Assert.True(effect.transform.position.y < start.y - 0.2f);      // drifts down
         Assert.InRange(effect.color.a, 0.2f, 0.7f);                       // fading over its last 0.5 s
         Scene.Run(0.4f);
         Assert.True(effect == null);
+    }
 
+    [Fact]
+    public void E18_ADentStaysThenFadesAndGoes()
+    {
+        Spawn(() => Level.Wall(new Vector3(0, 1.5f, 2), new Vector3(4, 3, 1)));
+        Scene.Tap(KeyCode.X);
+        Scene.Tap(KeyCode.Mouse0);
+        var dent = GameObject.Find("Dent(Clone)").GetComponent<SpriteRenderer>();
+        Scene.Run(1.6f);
         Assert.Equal(1f, dent.color.a);
         Scene.Run(20f);
         Assert.Equal(1f, dent.color.a);                                   // full until 22 s

@@ -107,20 +107,23 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E5_E6_SightAndHearingRaiseAwareness()
+    public void E5_SightRaisesAwarenessAtItsDistancesPace()
     {
         var fly = Setup(new Vector3(0, 1.5f, -6), null);
         var vision = fly.GetComponent<AIVision>();
-        var hearing = fly.GetComponent<AIHearing>();
         Scene.Run(0.7f);                                                // past the landing noise the fly also hears
         Assert.True(vision.CanSeePlayer);
         float a = vision.Awareness;
         Scene.Run(1f);
         Assert.Equal(1f / 3.26f, vision.Awareness - a, 1);              // build time at 6.3 m: Lerp(2, 6, 6.3 / 20)
+    }
 
-        fly = Setup(new Vector3(0, 1.5f, 3), null, () => Level.Wall(new Vector3(0, 1.5f, -1.2f), new Vector3(4, 3, 1)));
-        hearing = fly.GetComponent<AIHearing>();                        // the fly looks away from the player
-        vision = fly.GetComponent<AIVision>();
+    [Fact]
+    public void E6_ANoiseWithinRangeRaisesHearingAndAwarenessAndSilenceLowersThem()
+    {
+        var fly = Setup(new Vector3(0, 1.5f, 3), null, () => Level.Wall(new Vector3(0, 1.5f, -1.2f), new Vector3(4, 3, 1)));
+        var hearing = fly.GetComponent<AIHearing>();                    // the fly looks away from the player
+        var vision = fly.GetComponent<AIVision>();
         Scene.Run(1.1f);
         Assert.Equal(0f, hearing.HearingLevel);
         Scene.Run(1f, KeyCode.S, KeyCode.LeftShift);                    // running into a wall: noise 30, range 30 m
@@ -204,7 +207,7 @@ public class EnemyTests
     }
 
     [Fact]
-    public void E11_E12_TheEyeAndTheEarsFollowSightAndHearing()
+    public void E11_TheEyeShowsHiddenSuspiciousAndDetected()
     {
         var fly = Setup(new Vector3(0, 1.5f, -6), null);
         var stealth = Scene.Find<StealthUI>();
@@ -216,8 +219,12 @@ public class EnemyTests
         Scene.Run(3f);
         Assert.Same(stealth.Get("detectedSprite"), icon.sprite);
         Scene.Near(Color.red, icon.color, 0.05f);
+    }
 
-        fly = Setup(new Vector3(6, 1.5f, 0), null);                      // on the player's right, out of sight
+    [Fact]
+    public void E12_TheEarsShowTheHearingAndTheListenersSide()
+    {
+        var fly = Setup(new Vector3(6, 1.5f, 0), null);                  // on the player's right, out of sight
         fly.GetComponent<AIVision>().SetLookDirection(Vector3.right);
         var noise = Scene.Find<NoiseUI>();
         Scene.Run(0.6f);

@@ -65,7 +65,7 @@ public class LookTests
     }
 
     [Fact]
-    public void V2_V3_TheBarsFollowHealthAndStaminaWithFlashesAndPips()
+    public void V2_TheHealthBarFollowsHealthAndFlashesGreenRedAndBlue()
     {
         var player = Spawn();
         var health = Scene.Find<HealthUI>();
@@ -82,7 +82,12 @@ public class LookTests
         player.RestoreStamina(1f);
         Scene.Run(1f / 60f);
         Assert.True(flash.color.b > 0.9f && flash.color.g < 0.6f);          // blue on stamina
+    }
 
+    [Fact]
+    public void V3_TheStaminaBarFollowsStaminaAndThePipsShowTheCharges()
+    {
+        var player = Spawn();
         var stamina = Scene.Find<StaminaUI>();
         var bar = (Image)stamina.Get("staminaFillImage");
         Scene.Run(3f, KeyCode.W, KeyCode.LeftShift);
@@ -95,16 +100,21 @@ public class LookTests
     }
 
     [Fact]
-    public void V4_V5_SpeedLinesWhileRunningAndTheSlimeWhileSlowed()
+    public void V4_SpeedLinesShowWhileRunning()
     {
-        var player = Spawn();
+        Spawn();
         var lines = Scene.Find<SpeedEffectUI>().GetComponent<CanvasGroup>();
         Assert.Equal(0f, lines.alpha);
         Scene.Run(1f, KeyCode.W, KeyCode.LeftShift);
         Assert.True(lines.alpha > 0.2f);
         Scene.Run(1f);
         Assert.True(lines.alpha < 0.01f);
+    }
 
+    [Fact]
+    public void V5_TheSlimeShowsWhileSlowed()
+    {
+        var player = Spawn();
         var slime = (Image)Scene.Find<SlowUI>().Get("slimeVignette");
         player.ApplySlow(2f, 0.5f);
         Scene.Run(1.5f);
@@ -201,7 +211,7 @@ public class LookTests
     }
 
     [Fact]
-    public void V10_V11_TheAmbienceLoopsWandersAndPlaysOneShotsAndTheEmitterLoops()
+    public void V10_TheAmbienceLoopsWandersAndPlaysOneShots()
     {
         Spawn(() => Level.Decor(null));
         var ambience = Scene.Find<DynamicAmbience>();
@@ -212,14 +222,20 @@ public class LookTests
         Scene.Run(15f);
         Assert.True(Vector3.Distance(start, wander.transform.position) > 0.5f);
         Assert.NotEmpty(GameObject.Find("Ambience_Random_3D").GetComponent<AudioSource>().oneShots);
-
-        var emitter = Scene.Find<SimpleAudioEmitter>().transform.Find("Audio_Point").GetComponent<AudioSource>();
-        Assert.True(emitter.isPlaying && emitter.loop && emitter.spatialBlend == 1f);
-        Assert.Equal("clip", emitter.clip.name);
     }
 
     [Fact]
-    public void V12_V13_TheTorchFlickersNearAndRestsFarAndTheBillboardFacesTheCamera()
+    public void V11_TheEmitterLoopsAtItsOffset()
+    {
+        Spawn(() => Level.Decor(null));
+        var emitter = Scene.Find<SimpleAudioEmitter>().transform.Find("Audio_Point").GetComponent<AudioSource>();
+        Assert.True(emitter.isPlaying && emitter.loop && emitter.spatialBlend == 1f);
+        Assert.Equal("clip", emitter.clip.name);
+        Assert.Equal(emitter.transform.parent.position, emitter.transform.position);   // offset zero
+    }
+
+    [Fact]
+    public void V12_TheTorchFlickersNearAndRestsFar()
     {
         var player = Spawn(() => Level.Decor(null));
         var light = GameObject.Find("Torch").GetComponent<Light>();
@@ -230,7 +246,14 @@ public class LookTests
         player.transform.position = new Vector3(0, 0, -35);
         Scene.Run(0.1f);
         Assert.Equal(12f, light.intensity);                                 // rests at its base
+    }
 
+    [Fact]
+    public void V13_TheBillboardTurnsToTheCameraAboutYOnly()
+    {
+        var player = Spawn(() => Level.Decor(null));
+        player.transform.position = new Vector3(5, 0, 2);
+        Scene.Run(0.1f);
         var billboard = GameObject.Find("Billboard").transform;
         var toCamera = Camera.main.transform.position - billboard.position;
         toCamera.y = 0;
@@ -256,7 +279,7 @@ public class LookTests
     }
 
     [Fact]
-    public void V15_V16_TheDoorMeshGetsFittedUVsAndTheBuildingWallAndRoofSubmeshes()
+    public void V15_TheDoorMeshGetsUVsFittedToItsFaces()
     {
         Spawn(() => Level.Decor(null));
         var door = GameObject.Find("Door Mesh").GetComponent<MeshFilter>().sharedMesh;
@@ -269,7 +292,12 @@ public class LookTests
             if (n[i].z > 0.5f) Assert.Equal(v[i].x + 0.5f, uv[i].x, 3);      // the face: left to right
             if (n[i].z < -0.5f) Assert.Equal(0.5f - v[i].x, uv[i].x, 3);     // the back: mirrored
         }
+    }
 
+    [Fact]
+    public void V16_TheBuildingGetsWallAndRoofSubmeshesWithWorldScaleTiling()
+    {
+        Spawn(() => Level.Decor(null));
         var building = GameObject.Find("Building");
         var mesh = building.GetComponent<MeshFilter>().sharedMesh;
         var renderer = building.GetComponent<MeshRenderer>();
