@@ -43,10 +43,7 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, position, rotation);
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, null, null);
 
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
@@ -197,7 +194,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject { var o = (T)Activator.CreateInstance(typeof(T), true); Engine.InitSerialized(o); return o; }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] Transform parentT;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
@@ -215,7 +212,6 @@ namespace UnityEngine
         public Transform root => parentT == null ? this : parentT.root;
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 position
         {

@@ -285,7 +285,6 @@ namespace UnityEngine
     {
         public float mass { get; set; } = 1f;
         public Vector3 linearVelocity { get; set; }
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 angularVelocity { get; set; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
@@ -355,7 +354,6 @@ namespace UnityEngine
         public bool useSpring { get; set; }
         public JointSpring spring { get; set; }
         public float angle => state;
-        public float velocity => speed;
         [NonSerialized] internal bool started;
         [NonSerialized] internal float state, speed;
         [NonSerialized] internal Vector3 pivot, worldAxis, offset;
@@ -447,9 +445,7 @@ namespace UnityEngine
         public static bool Raycast(Vector3 o, Vector3 d, out RaycastHit hit, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         { var l = RayAll(o, d, max, mask, q); hit = l.FirstOrDefault(); return l.Count > 0; }
         public static bool Raycast(Ray ray, out RaycastHit hit, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray.origin, ray.direction, out hit, max, mask, q);
-        public static bool Raycast(Ray ray, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(ray.origin, ray.direction, max, mask, q);
         public static RaycastHit[] RaycastAll(Vector3 o, Vector3 d, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => RayAll(o, d, max, mask, q).ToArray();
-        public static RaycastHit[] RaycastAll(Ray ray, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => RaycastAll(ray.origin, ray.direction, max, mask, q);
         public static bool Linecast(Vector3 a, Vector3 b, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Linecast(a, b, out _, mask, q);
         public static bool Linecast(Vector3 a, Vector3 b, out RaycastHit hit, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Raycast(a, b - a, out hit, (b - a).magnitude, mask, q);
 
@@ -543,12 +539,9 @@ namespace UnityEngine
 
         public static bool SphereCast(Vector3 o, float r, Vector3 d, out RaycastHit hit, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         { var l = Cast(Shape.Core(o, o, r), d, max, mask, q); hit = l.FirstOrDefault(); return l.Length > 0; }
-        public static bool SphereCast(Ray ray, float r, out RaycastHit hit, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCast(ray.origin, r, ray.direction, out hit, max, mask, q);
         public static RaycastHit[] SphereCastAll(Vector3 o, float r, Vector3 d, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Cast(Shape.Core(o, o, r), d, max, mask, q);
-        public static RaycastHit[] SphereCastAll(Ray ray, float r, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCastAll(ray.origin, r, ray.direction, max, mask, q);
         public static bool CapsuleCast(Vector3 p1, Vector3 p2, float r, Vector3 d, out RaycastHit hit, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         { var l = Cast(Shape.Core(p1, p2, r), d, max, mask, q); hit = l.FirstOrDefault(); return l.Length > 0; }
-        public static bool CapsuleCast(Vector3 p1, Vector3 p2, float r, Vector3 d, float max = Mathf.Infinity, int mask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => CapsuleCast(p1, p2, r, d, out _, max, mask, q);
 
         // ---------------- overlaps ----------------
 
