@@ -42,8 +42,8 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.keepOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, position, rotation);
 
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
