@@ -281,13 +281,11 @@ public static class Level
         go.AddComponent<Rigidbody>().mass = 10f;
         var opened = Prefab(Box("Opened Chest", Vector3.zero, new Vector3(1, 0.8f, 0.7f)));
         opened.AddComponent<Rigidbody>().mass = 10f;
-        var loot = new List<GameObject> { Prefab(PickupBody<HealthPickup>(Vector3.zero).gameObject), Prefab(PickupBody<StaminaPickup>(Vector3.zero).gameObject) };
+        var loot = new List<GameObject> { Prefab(Pickup<HealthPickup>(Vector3.zero).gameObject), Prefab(Pickup<StaminaPickup>(Vector3.zero).gameObject) };
         return Fill(go.AddComponent<TreasureChest>()).Set("lootPrefabs", loot).Set("openedModelPrefab", opened);
     }
 
-    public static T Pickup<T>(Vector3 center) where T : Component => PickupBody<T>(center);
-
-    static T PickupBody<T>(Vector3 center) where T : Component
+    public static T Pickup<T>(Vector3 center) where T : Component
     {
         var go = Box(typeof(T).Name, center, Vector3.one * 0.5f, "Pickup");
         go.AddComponent<Rigidbody>().mass = 0.5f;

@@ -15,11 +15,7 @@ public class CombatTests
     }
 
     /// <summary>A fly held still 2 m in front of the camera.</summary>
-    static FlyAI HeldFly()
-    {
-        var fly = Level.Fly(new Vector3(0, 0.8f, 2), new Vector3(0, -1.2f, 2));
-        return fly;
-    }
+    static FlyAI HeldFly() => Level.Fly(new Vector3(0, 0.8f, 2), new Vector3(0, -1.2f, 2));
 
     static void Punch(KeyCode button) { Scene.Tap(button); Scene.Run(0.45f); }
 

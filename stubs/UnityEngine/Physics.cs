@@ -172,7 +172,6 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal virtual Shape Shape => default;
         public Bounds bounds => Shape.Bounds;
-        public Vector3 ClosestPoint(Vector3 p) => Shape.Closest(p);
         internal bool Live => on && !destroyed && gameObject.InScene && gameObject.activeInHierarchy;
         internal Vector3 AbsScale { get { var s = transform.lossyScale; return new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)); } }
         internal Shape CapsuleShape(Vector3 center, float radius, float height, int direction)

@@ -93,17 +93,6 @@ namespace UnityEngine
             }
             set { shared = value.ToArray(); instances = value.ToArray(); }
         }
-        public Bounds bounds
-        {
-            get
-            {
-                var mf = GetComponent<MeshFilter>();
-                if (mf?.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                var mb = mf.sharedMesh.bounds; var b = new Bounds(transform.TransformPoint(mb.center), Vector3.zero);
-                for (int i = 0; i < 8; i++) b.Encapsulate(transform.TransformPoint(mb.center + Vector3.Scale(mb.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-                return b;
-            }
-        }
         public void SetPropertyBlock(MaterialPropertyBlock p) => p.CopyTo(block);
         public void GetPropertyBlock(MaterialPropertyBlock p) => block.CopyTo(p);
     }
