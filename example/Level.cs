@@ -167,11 +167,12 @@ public static class Level
         ((RectTransform)hud.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         hud.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         var t = hud.transform;
-        Fill(Ui<HealthUI>(t, "Health"));
-        Fill(Ui<StaminaUI>(t, "Stamina"));
+        // The sway carries the health and stamina panels.
+        var sway = Fill(Ui<UIInertia>(t, "Sway")).transform;
+        Fill(Ui<HealthUI>(sway, "Health"));
+        Fill(Ui<StaminaUI>(sway, "Stamina"));
         Fill(Ui<SpeedEffectUI>(t, "Speed Lines"));
         Fill(Ui<SlowUI>(t, "Slime"));
-        Fill(Ui<UIInertia>(t, "Sway"));
         Fill(Ui<CombatUI>(t, "Combat")).Set("combatSystem", UnityEngine.Object.FindFirstObjectByType<PlayerCombatSystem>());
         Fill(Ui<StealthUI>(t, "Stealth"));
         Fill(Ui<NoiseUI>(t, "Noise"));
@@ -325,8 +326,11 @@ public static class Level
         var ui = UnityEngine.Object.FindFirstObjectByType<Canvas>();
         var parent = Ui<RectTransform>(ui != null ? ui.transform : null, "Hints");
         var zone = Fill(go.AddComponent<HintTriggerZone>()).Set("allHintsParent", parent.gameObject);
-        foreach (var f in new[] { "hintCanvasGroup", "hintImage", "closeHintText", "skipAllHintsText" })
-            ((Component)zone.Get(f)).transform.SetParent(parent, false);
+        // The image and prompts sit under the canvas group that the zone fades and switches off.
+        var group = ((Component)zone.Get("hintCanvasGroup")).transform;
+        group.SetParent(parent, false);
+        foreach (var f in new[] { "hintImage", "closeHintText", "skipAllHintsText" })
+            ((Component)zone.Get(f)).transform.SetParent(group, false);
         return zone;
     }
 

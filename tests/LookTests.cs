@@ -128,11 +128,12 @@ public class LookTests
     {
         var player = Spawn();
         var sway = (RectTransform)Scene.Find<UIInertia>().transform;
-        var rest = sway.anchoredPosition;
+        var health = Scene.Find<HealthUI>().transform;                        // a panel the sway carries
+        var rest = health.position;
         Scene.Run(0.2f, new Vector2(20, 0));                                  // turning right
-        Assert.True(sway.anchoredPosition.x < rest.x - 5f, $"sway {sway.anchoredPosition}");
+        Assert.True(health.position.x < rest.x - 5f, $"health {health.position}");
         Scene.Run(3f);
-        Assert.InRange(sway.anchoredPosition.x, rest.x - 2f, rest.x + 2f);
+        Assert.InRange(health.position.x, rest.x - 2f, rest.x + 2f);
         Scene.Tap(KeyCode.Space);
         float smallest = 1f;
         Scene.Frames(1.5f, () => smallest = Mathf.Min(smallest, sway.localScale.y));

@@ -186,16 +186,17 @@ public class WorldObjectTests
         var group = (CanvasGroup)zone.Get("hintCanvasGroup");
         var image = (UnityEngine.UI.Image)zone.Get("hintImage");
         zone.SetCloseMessage("ENTER - OK");
+        Assert.False(image.gameObject.activeInHierarchy);                // hidden with its group
         Scene.Run(0.5f, KeyCode.W);
         Scene.Run(1.2f);
-        Assert.True(group.gameObject.activeSelf && group.alpha == 1f);
+        Assert.True(image.gameObject.activeInHierarchy && group.alpha == 1f);
         Assert.Same(zone.Get("hintSprite"), image.sprite);
         Assert.Equal("ENTER - OK", ((TMPro.TextMeshProUGUI)zone.Get("closeHintText")).text);
         Assert.True(((TMPro.TextMeshProUGUI)zone.Get("skipAllHintsText")).gameObject.activeSelf);
 
         Scene.Tap(KeyCode.Return);
         Scene.Run(0.5f);
-        Assert.False(group.gameObject.activeSelf);
+        Assert.False(group.gameObject.activeSelf || image.gameObject.activeInHierarchy);
         Assert.True(zone == null);                                       // removed after dismissal
 
         Spawn(Vector3.zero, () => { Level.Hud(); zone = Level.Hint(new Vector3(0, 1, 4)); });
