@@ -11,8 +11,6 @@ public class ScreenFader : MonoBehaviour
     public static ScreenFader Instance { get; private set; }
 
     [Header("=== ССЫЛКИ ===")]
-    [Tooltip("Группа оверлея; если не задана, меняется альфа картинки")]
-    [SerializeField] private CanvasGroup overlayGroup;
     [SerializeField] private Image overlayImage;
 
     [Header("=== ДЛИТЕЛЬНОСТЬ ===")]
@@ -50,12 +48,11 @@ public class ScreenFader : MonoBehaviour
         fadeRoutine = null;
     }
 
-    private float GetAlpha() => overlayGroup ? overlayGroup.alpha : overlayImage ? overlayImage.color.a : 0f;
+    private float GetAlpha() => overlayImage ? overlayImage.color.a : 0f;
 
     private void SetAlpha(float alpha)
     {
-        if (overlayGroup) overlayGroup.alpha = alpha;
-        else if (overlayImage)
+        if (overlayImage)
         {
             Color c = overlayImage.color;
             c.a = alpha;

@@ -39,22 +39,17 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
-        public int priority { get; set; } = 128;
         public AudioRolloffMode rolloffMode { get; set; }
-        public float time { get => playing && clip != null ? Mathf.Min(clip.length, Time.time - startTime) : 0f; set => startTime = Time.time - value; }
-        [NonSerialized] bool playing, paused;
+        [NonSerialized] bool playing;
         [NonSerialized] float startTime, oneShotEnd = -1f;
         /// <summary>What PlayOneShot was given, in order: clip and volume scale.</summary>
         public readonly List<(AudioClip clip, float volumeScale)> oneShots = new List<(AudioClip, float)>();
 
         public bool isPlaying =>
-            (playing && !paused && clip != null && (loop || Time.time - startTime < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)))) || Time.time < oneShotEnd;
+            (playing && clip != null && (loop || Time.time - startTime < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)))) || Time.time < oneShotEnd;
 
-        public void Play() { playing = true; paused = false; startTime = Time.time; }
-        public void Play(ulong delay) => Play();
-        public void Stop() { playing = false; paused = false; oneShotEnd = -1f; }
-        public void Pause() { paused = true; }
+        public void Play() { playing = true; startTime = Time.time; }
+        public void Stop() { playing = false; oneShotEnd = -1f; }
         public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
         public void PlayOneShot(AudioClip c, float scale)
         {
@@ -86,9 +81,5 @@ namespace UnityEngine
         public float lowpassResonanceQ { get; set; } = 1f;
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
+    public class AudioListener : Behaviour { }
 }

@@ -70,8 +70,6 @@ namespace UnityEngine.Rendering
     public class Volume : Behaviour
     {
         public bool isGlobal = true;
-        public float weight = 1f;
-        public float priority;
         public VolumeProfile sharedProfile;
         public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
     }
