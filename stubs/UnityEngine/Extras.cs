@@ -36,11 +36,8 @@ namespace UnityEngine.AI
         public float stoppingDistance { get; set; }
         public Vector3 nextPosition { get; set; }
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
-        public bool hasPath { get; private set; }
-        public Vector3 destination { get => dest; set => SetDestination(value); }
         public Vector3 steeringTarget => dest;
-        public float remainingDistance => hasPath ? Vector3.Distance(updatePosition ? transform.position : nextPosition, dest) : 0f;
-        public bool SetDestination(Vector3 d) { if (!isOnNavMesh) return false; dest = d; hasPath = true; return true; }
+        public bool SetDestination(Vector3 d) { if (!isOnNavMesh) return false; dest = d; return true; }
     }
 }
 
@@ -70,8 +67,7 @@ namespace UnityEngine.Rendering
     public class Volume : Behaviour
     {
         public bool isGlobal = true;
-        public VolumeProfile sharedProfile;
-        public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
+        public VolumeProfile profile;
     }
 }
 

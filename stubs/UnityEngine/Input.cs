@@ -21,7 +21,6 @@ namespace UnityEngine
         static Vector2 mouseDelta, nextMouse;
         static float wheel, nextWheel;
         static readonly Dictionary<string, float> smoothed = new Dictionary<string, float>();
-        public static Vector3 mousePosition { get; set; } = new Vector3(960, 540, 0);
 
         /// <summary>Host call: the keys and mouse buttons held, the mouse movement and the wheel for the coming frames.</summary>
         public static void Hold(IEnumerable<KeyCode> keys, Vector2 mouse = default, float scroll = 0f)

@@ -182,11 +182,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine c) => Engine.StopCoroutine(c);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
-        public void Invoke(string method, float time) => Engine.AddInvoke(this, method, time, -1f);
-        public void InvokeRepeating(string method, float time, float rate) => Engine.AddInvoke(this, method, time, rate);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string method) => Engine.CancelInvoke(this, method);
-        public bool IsInvoking(string method) => Engine.IsInvoking(this, method);
+        public void Invoke(string method, float time) => Engine.AddInvoke(this, method, time);
     }
 
     public class ScriptableObject : Object
@@ -210,8 +206,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentT; set => SetParent(value); }
         public Transform root => parentT == null ? this : parentT.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
 
         public Vector3 position
         {
@@ -233,8 +227,6 @@ namespace UnityEngine
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x != 0 ? a.x / b.x : 0, b.y != 0 ? a.y / b.y : 0, b.z != 0 ? a.z / b.z : 0);
         public Vector3 TransformPoint(Vector3 p) { var q = lp + lr * Vector3.Scale(ls, p); return parentT == null ? q : parentT.TransformPoint(q); }
         public Vector3 InverseTransformPoint(Vector3 p) { var q = parentT == null ? p : parentT.InverseTransformPoint(p); return Div(Quaternion.Inverse(lr) * (q - lp), ls); }
-        public Vector3 TransformVector(Vector3 v) { var q = lr * Vector3.Scale(ls, v); return parentT == null ? q : parentT.TransformVector(q); }
-        public Vector3 InverseTransformVector(Vector3 v) { var q = parentT == null ? v : parentT.InverseTransformVector(v); return Div(Quaternion.Inverse(lr) * q, ls); }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
@@ -262,12 +254,8 @@ namespace UnityEngine
             foreach (var part in parts) { cur = cur.children.FirstOrDefault(c => c.name == part); if (cur == null) return null; }
             return cur;
         }
-        public void Translate(Vector3 v) => position += rotation * v;
         public void Rotate(Vector3 euler) => localRotation = lr * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void LookAt(Transform t) => LookAt(t.position, Vector3.up);
-        public void LookAt(Vector3 p) => LookAt(p, Vector3.up);
-        public void LookAt(Vector3 p, Vector3 up) { var d = p - position; if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, up); }
 
         internal IEnumerable<Transform> SelfAndDescendants()
         {

@@ -44,7 +44,6 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
         public Vector3 moveDirection { get; internal set; }
-        public float moveLength { get; internal set; }
     }
 
     /// <summary>A world-space shape: an oriented box, or a core segment (a point for a sphere) with a radius.</summary>
@@ -223,7 +222,6 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public float slopeLimit { get; set; } = 45f;
         public float minMoveDistance { get; set; } = 0.001f;
-        public bool detectCollisions { get; set; } = true;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }
@@ -270,7 +268,7 @@ namespace UnityEngine
                         float into = Vector3.Dot(remaining, n);
                         if (into < 0) remaining -= n * into;
                         if (!hits.Any(h => h.collider == other))
-                            hits.Add(new ControllerColliderHit { controller = this, collider = other, normal = n, point = other.Shape.Closest(transform.position + center), moveDirection = motion.normalized, moveLength = motion.magnitude });
+                            hits.Add(new ControllerColliderHit { controller = this, collider = other, normal = n, point = other.Shape.Closest(transform.position + center), moveDirection = motion.normalized });
                     }
                     if (!any) break;
                 }
@@ -301,7 +299,6 @@ namespace UnityEngine
         public int solverIterations { get; set; } = 6;
         public int solverVelocityIterations { get; set; } = 1;
         public float sleepThreshold { get; set; } = 0.005f;
-        public bool detectCollisions { get; set; } = true;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public Vector3 worldCenterOfMass => Colliders.Any() ? Colliders.First().bounds.center : transform.position;
@@ -326,7 +323,6 @@ namespace UnityEngine
         }
         internal float Inertia { get { var e = Colliders.Any() ? Colliders.First().bounds.extents : Vector3.one * 0.5f; return Mathf.Max(1E-4f, mass * e.sqrMagnitude / 3f); } }
         public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
         public void WakeUp() { }
         internal IEnumerable<Collider> Colliders => gameObject.GetComponentsInChildren<Collider>().Where(c => c.Live && c.attachedRigidbody == this);
 

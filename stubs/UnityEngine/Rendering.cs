@@ -53,8 +53,6 @@ namespace UnityEngine
         public bool HasProperty(string n) => props.ContainsKey(n) || n == "_MainTex" || n == "_EmissionColor";
         public void SetColor(string n, Color c) => props[n] = c;
         public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : Color.clear;
-        public void SetFloat(string n, float f) => props[n] = f;
-        public float GetFloat(string n) => props.TryGetValue(n, out var v) && v is float f ? f : 0f;
     }
 
     public class MaterialPropertyBlock
@@ -62,8 +60,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public void SetColor(string n, Color c) => props[n] = c;
         public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : Color.clear;
-        public void SetFloat(string n, float f) => props[n] = f;
-        public float GetFloat(string n) => props.TryGetValue(n, out var v) && v is float f ? f : 0f;
         public void Clear() => props.Clear();
         internal void CopyTo(MaterialPropertyBlock o) { o.props.Clear(); foreach (var kv in props) o.props[kv.Key] = kv.Value; }
     }
@@ -112,7 +108,6 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public bool useWorldSpace { get; set; } = true;
         public Gradient colorGradient { get; set; } = new Gradient();
         public int numCapVertices { get; set; }

@@ -61,7 +61,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
     }
 }
 
@@ -81,7 +80,6 @@ namespace TMPro
     public class TMP_Text : UnityEngine.UI.MaskableGraphic
     {
         public string text { get; set; } = "";
-        public float fontSize { get; set; } = 36f;
     }
     public class TextMeshProUGUI : TMP_Text { }
 }
