@@ -75,9 +75,12 @@ public class CombatUI : MonoBehaviour
 
     private void Start()
     {
-        // Found in Start, but the events are hooked in OnEnable, which runs first; an object found
-        // here is only subscribed after the next disable and enable.
-        if (combatSystem == null) combatSystem = FindFirstObjectByType<PlayerCombatSystem>();
+        // OnEnable ran first with no reference, so the events are hooked here to the one found.
+        if (combatSystem == null)
+        {
+            combatSystem = FindFirstObjectByType<PlayerCombatSystem>();
+            OnEnable();
+        }
 
         if (uiGroup) uiGroup.alpha = 1f;
 

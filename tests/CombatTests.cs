@@ -122,10 +122,12 @@ public class CombatTests
         Assert.Equal(1f, combat.BlockEnergyNormalized);
     }
 
-    [Fact]
-    public void E16_TheFistsAndShieldFollowCombatPunchesAndTheBlock()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]                                                  // left empty: CombatUI finds it in Start
+    public void E16_TheFistsAndShieldFollowCombatPunchesAndTheBlock(bool linked)
     {
-        var player = Spawn();
+        var player = Spawn(() => { if (!linked) Scene.Find<CombatUI>().Set("combatSystem", null); });
         var ui = Scene.Find<CombatUI>();
         var fists = (RectTransform)ui.Get("fistsContainer");
         var hidden = fists.anchoredPosition;
