@@ -138,9 +138,9 @@ public class LockSystem : MonoBehaviour
 
         OnUnlocked?.Invoke();
 
-        // The lock object is destroyed after raising OnUnlocked, so listeners must not expect it
-        // to persist.
-        Destroy(gameObject);
+        // The lock object is destroyed after raising OnUnlocked, once its own source has played
+        // the success sound out, so listeners must not expect it to persist.
+        Destroy(gameObject, successSound ? successSound.length / audioSource.pitch : 0f);
     }
 
     /// <summary>

@@ -132,7 +132,10 @@ public class WorldObjectTests
         Assert.Equal(Color.red, block.GetColor("_Color"));
         Scene.Run(0.6f);
         Assert.Equal(1, unlocked);
-        Assert.True(lockSystem == null && red == null);
+        Assert.True(red == null && lockSystem != null && Audio(lockSystem).isPlaying);   // the lock stays while its success sound plays
+        Assert.Equal("successSound", Played(Audio(lockSystem)).Last());
+        Scene.Run(0.3f);
+        Assert.True(lockSystem == null);
         Assert.True(door.enabled && !door.GetComponent<Rigidbody>().isKinematic);
         Assert.False((bool)chest.Get("isLocked"));
     }
