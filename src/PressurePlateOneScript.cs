@@ -349,25 +349,27 @@ public class PressurePlateOneScript : MonoBehaviour
 
     /// <summary>
     /// Stay keeps refreshing the timer while weight is present; Exit rechecks so remaining objects
-    /// can keep it pressed.
+    /// can keep it pressed. A body on the plate is kept awake, since a sleeping one gets no Stay.
     /// </summary>
-    private void OnTriggerStay(Collider other) { CheckMass(); }
+    private void OnTriggerStay(Collider other) { if (other.attachedRigidbody) other.attachedRigidbody.WakeUp(); CheckMass(); }
     private void OnTriggerExit(Collider other) { CheckMass(); }
 
     private void CheckMass()
     {
         float totalMass = 0f;
-        Collider myCollider = GetComponent<Collider>();
+        BoxCollider myCollider = GetComponent<BoxCollider>();
+        // Each body counts once, however many of its colliders are on the plate.
+        var counted = new HashSet<Transform>();
         // Re-scans the whole box instead of using the collider from the event, so the total
         // includes every body currently on the plate.
-        Collider[] hits = Physics.OverlapBox(myCollider.bounds.center, myCollider.bounds.extents, transform.rotation);
+        Collider[] hits = Physics.OverlapBox(transform.TransformPoint(myCollider.center), Vector3.Scale(myCollider.size, transform.lossyScale) * 0.5f, transform.rotation);
         foreach (var hit in hits)
         {
             // Skips the plate itself and its child model so their own colliders never add weight.
             if (hit.transform == transform || hit.transform.IsChildOf(transform)) continue;
             
-            if (hit.CompareTag("Player")) totalMass += 80f; 
-            else if (hit.attachedRigidbody != null) totalMass += hit.attachedRigidbody.mass;
+            if (hit.CompareTag("Player")) { if (counted.Add(hit.transform.root)) totalMass += 80f; }
+            else if (hit.attachedRigidbody != null && counted.Add(hit.attachedRigidbody.transform)) totalMass += hit.attachedRigidbody.mass;
         }
 
         // Below the threshold nothing happens here; release comes only when the timer runs out.
