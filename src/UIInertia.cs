@@ -201,9 +201,13 @@ public class UIInertia : MonoBehaviour
         lastPitch = currentPitch;
         
 
+        // The frame's turn becomes a rate at the 60 fps reference, so a turn of the same speed
+        // sways the panel alike at any frame rate.
+        float toRate = Time.deltaTime > 0f ? 1f / (60f * Time.deltaTime) : 0f;
+
         // Yaw is negated so the panel lags opposite to the turn direction.
-        float horizontalInertia = -deltaYaw * cameraHorizontalStrength;
-        float verticalInertia = deltaPitch * cameraVerticalStrength;
+        float horizontalInertia = -deltaYaw * toRate * cameraHorizontalStrength;
+        float verticalInertia = deltaPitch * toRate * cameraVerticalStrength;
         
         return new Vector2(horizontalInertia, verticalInertia);
     }

@@ -138,6 +138,16 @@ public class LookTests
         float smallest = 1f;
         Scene.Frames(1.5f, () => smallest = Mathf.Min(smallest, sway.localScale.y));
         Assert.True(smallest < 0.95f, $"squash {smallest}");
+
+        float Sway(float fps)                                                 // the same turn speed at another frame rate
+        {
+            Spawn();
+            Input.Hold(new KeyCode[0], new Vector2(1200f / fps, 0));
+            Engine.Run(0.2f, fps);
+            return ((Vector2)Scene.Find<UIInertia>().Get("targetPosition")).x;
+        }
+        float slow = Sway(30f), fast = Sway(120f);
+        Assert.InRange(slow / fast, 0.9f, 1.1f);
     }
 
     [Fact]
