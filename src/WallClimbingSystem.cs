@@ -554,6 +554,7 @@ public class WallClimbingSystem : MonoBehaviour
         {
             // Есть поверхность — залезаем!
             isClimbing = false;
+            isCameraMode = false;
             ResetGrips();
             
             if (playerController != null)
@@ -566,6 +567,7 @@ public class WallClimbingSystem : MonoBehaviour
                 playerController.SetMomentum(vaultMomentum);
             }
             
+            OnStopClimbing?.Invoke();
             return true;
         }
         

@@ -65,8 +65,13 @@ public class ClimbTests
 
         player.transform.position = new Vector3(0, 3f, 2.5f);       // high on the wall, chest above the top
         Scene.Run(0.1f, KeyCode.Mouse0);
+        Scene.Tap(KeyCode.Mouse0, KeyCode.Q);                        // vaulting from camera mode
+        Assert.True(climb.IsCameraMode);
+        int stops = 0;
+        climb.OnStopClimbing += () => stops++;
         Scene.Run(0.6f, KeyCode.Space);                              // held: a released Space cuts the rise
         Assert.False(climb.IsClimbing);
+        Assert.True(stops == 1 && !climb.IsCameraMode);
         Scene.Run(1f);
         Assert.True(player.transform.position.y > 3.9f && player.transform.position.z > 3f, $"vaulted to {player.transform.position}");
 
