@@ -54,9 +54,10 @@ public class AdvancedBuildingTiling : MonoBehaviour
             // Reading normals, triangles and vertices needs Read/Write enabled; workingMesh stays
             // null and every update is skipped.
             if (!mf.sharedMesh.isReadable) { Debug.LogError($"[AdvancedBuildingTiling] Модель '{mf.sharedMesh.name}' недоступна для чтения! Включите Read/Write в настройках импорта."); return; }
-            // The "_Instance" name marks a copy made here; without this check every OnEnable would
-            // clone the mesh again.
-            if (workingMesh == null || workingMesh.name != mf.sharedMesh.name + "_Instance")
+            // The "_Instance" name on the filter marks a copy made here; without this check every
+            // OnEnable or script reload would clone the mesh again.
+            workingMesh = mf.sharedMesh;
+            if (!workingMesh.name.EndsWith("_Instance"))
             {
                 // Works on a copy so the imported asset's triangles, submeshes and UVs are never
                 // rewritten.
@@ -76,7 +77,7 @@ public class AdvancedBuildingTiling : MonoBehaviour
         string matRoof = roofFloorMaterial != null ? roofFloorMaterial.name : "null";
         // Material names stand in for the materials, so renaming one or swapping two with equal
         // names is not noticed as a change.
-        string configHash = $"{separateRoofAndFloor}_{splitWallSides}_{mirrorWalls}_{mat1}_{mat2}_{matRoof}";
+        string configHash = $"{separateRoofAndFloor}_{splitWallSides}_{mirrorWalls}_{mat1}_{mat2}_{matRoof}_{globalScale}_{wallTile1}_{wallOffset1}_{wallTile2}_{wallOffset2}_{roofTile}_{roofOffset}";
 
         // hasChanged is reset below, so only transform edits made since the last rebuild trigger a
         // new one.

@@ -26,9 +26,10 @@ public class DoorTextureAligner : MonoBehaviour
         // Создаем копию меша, чтобы не менять оригинальный файл ассета
         if (mf.sharedMesh != null)
         {
-            // The copy is recognised by name, so re-enabling does not clone the mesh again, but it
-            // is keyed to the source mesh name.
-            if (workingMesh == null || workingMesh.name != mf.sharedMesh.name + "_DoorInstance")
+            // The copy is recognised by its name on the filter, so re-enabling or a script reload
+            // takes it up again instead of cloning the mesh once more.
+            workingMesh = mf.sharedMesh;
+            if (!workingMesh.name.EndsWith("_DoorInstance"))
             {
                 if (mf.sharedMesh.isReadable) 
                 {

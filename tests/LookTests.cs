@@ -293,8 +293,13 @@ public class LookTests
     public void V15_TheDoorMeshGetsUVsFittedToItsFaces()
     {
         Spawn(() => Level.Decor(null));
-        var door = GameObject.Find("Door Mesh").GetComponent<MeshFilter>().sharedMesh;
+        var filter = GameObject.Find("Door Mesh").GetComponent<MeshFilter>();
+        var door = filter.sharedMesh;
         Assert.Equal("Cube_DoorInstance", door.name);
+        var aligner = filter.GetComponent<DoorTextureAligner>();
+        aligner.enabled = false;
+        aligner.enabled = true;
+        Assert.Same(door, filter.sharedMesh);                                 // re-enabled: the same copy, not a new one
         var uv = door.uv; var n = door.normals; var v = door.vertices;
         for (int i = 0; i < v.Length; i++)
         {
@@ -316,9 +321,16 @@ public class LookTests
         Assert.True(mesh.subMeshCount >= 2);
         var roof = mesh.GetTriangles(mesh.subMeshCount - 1);
         Assert.All(roof, t => Assert.True(Mathf.Abs(mesh.normals[t].y) > 0.5f));
-        var uvs = mesh.uv; var verts = mesh.vertices; var normals = mesh.normals;
-        for (int i = 0; i < verts.Length; i++)
-            if (normals[i].y > 0.5f) Assert.Equal(verts[i].x * 6f * (float)building.GetComponent<AdvancedBuildingTiling>().Get("globalScale"), uvs[i].x, 2);   // world-scale tiling
+        void Tiled(float scale)
+        {
+            var uvs = mesh.uv; var verts = mesh.vertices; var normals = mesh.normals;
+            for (int i = 0; i < verts.Length; i++)
+                if (normals[i].y > 0.5f) Assert.Equal(verts[i].x * 6f * scale, uvs[i].x, 2);   // world-scale tiling
+        }
+        Tiled(0.5f);
+        building.GetComponent<AdvancedBuildingTiling>().Set("globalScale", 2f);   // an inspector edit
+        Scene.Run(1f / 60f);
+        Tiled(2f);
     }
 
     [Fact]
