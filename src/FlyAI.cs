@@ -317,8 +317,9 @@ public class FlyAI : MonoBehaviour
                 Vector3 lookDir = (player.position - transform.position).normalized;
                 if (vision) vision.SetLookDirection(lookDir);
 
-                // Seeing the player without full awareness stops the enemy, damps it and holds it
-                // waiting for 0.2 * reactionMultiplier seconds, e.g. 0.1 s on High.
+                // Seeing the player without full awareness stops the enemy and damps it; MoveToTarget
+                // holds it while the sighting lasts. At a waypoint the wait left becomes
+                // 0.2 * reactionMultiplier seconds, e.g. 0.1 s on High.
                 waitTimer = 0.2f * reactionMultiplier; // Реакция на увиденного врага
                 isWaiting = true;
             }
@@ -506,7 +507,7 @@ public class FlyAI : MonoBehaviour
         if (currentState == AIState.AttackWindup)
         {
             // Проверяем: если таймер только начался (тот же кадр или почти тот же)
-            if (stateTimer >= (windupTime * reactionMultiplier - Time.fixedDeltaTime))
+            if (stateTimer > (windupTime * reactionMultiplier - Time.fixedDeltaTime))
             {
                 // Запускаем звук ОДИН раз в начале
                 audioController?.PlayDashSound();
@@ -719,6 +720,11 @@ public class FlyAI : MonoBehaviour
                 rb.AddForce(directionToTarget * acceleration * 0.2f);
                 if (waitTimer <= 0) NextPoint();
             }
+        }
+        else if (isWaiting && currentState != AIState.Chase && vision && vision.CanSeePlayer)
+        {
+            // A sighting without full awareness holds the enemy, damped, while it looks.
+            rb.linearDamping = stopDrag;
         }
         else
         {

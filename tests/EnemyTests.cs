@@ -49,7 +49,15 @@ public class EnemyTests
     [Fact]
     public void E2_SightRaisesTheAlarmANoiseIsInvestigatedAndAnAlarmIsSearched()
     {
-        var fly = Setup(new Vector3(0, 1.5f, -6), null);               // facing +z, the player ahead of it
+        var fly = Setup(new Vector3(0, 1.5f, -6), new[] { new Vector3(-12, 1.5f, -6) });   // its point off to the side
+        var vision = fly.GetComponent<AIVision>();
+        Scene.Run(0.7f);
+        Assert.True(vision.CanSeePlayer && vision.Awareness < 0.99f);
+        var seenAt = fly.transform.position;
+        Scene.Run(0.5f);
+        Assert.True(Vector3.Distance(seenAt, fly.transform.position) < 0.3f, $"moved to {fly.transform.position}");   // held while it looks
+
+        fly = Setup(new Vector3(0, 1.5f, -6), null);                   // facing +z, the player ahead of it
         Scene.Run(4f);
         Assert.Equal("Chase", State(fly));
         Assert.True(StealthManager.Instance.GlobalAlert);
@@ -60,7 +68,7 @@ public class EnemyTests
         Scene.Run(5f, KeyCode.S, KeyCode.LeftShift);
         Assert.Equal("Chase", State(fly));
 
-        fly = Setup(new Vector3(0, 1.5f, 20), null);
+        fly = Setup(new Vector3(0, 1.5f, 25), null);                  // beyond its sight: a glimpse would hold it looking
         StealthManager.Instance.ReportPlayer(fly.transform.position);
         Scene.Run(0.2f);
         Assert.Equal("Search", State(fly));
