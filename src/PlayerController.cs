@@ -268,7 +268,7 @@ public class PlayerController : MonoBehaviour
                 verticalVelocity = 0f;
                 moveDirection = Vector3.zero;
                 horizontalVelocity = Vector3.zero;
-                isCharging = false;
+                if (isCharging) AbortCharging();
                 coyoteTimeCounter = 0f;
                 jumpBufferCounter = 0f;
             }
@@ -1213,6 +1213,8 @@ public class PlayerController : MonoBehaviour
         moveDirection = Vector3.zero;
         horizontalVelocity = Vector3.zero;
         verticalVelocity = 0;
+        isInFlight = false;
+        isLeaping = false;
         isCharging = false;
         chargeProgress = 0f;
         currentChargeSquat = 0f;

@@ -190,9 +190,16 @@ public class PlayerTests
         Scene.Run(0.3f);
         Assert.True(player.transform.position.x > a.x + 0.8f && player.transform.position.y > 0.5f);
 
+        Scene.Run(1f);
+        Scene.Run(1.5f, KeyCode.Space);
+        Scene.Run(0.2f);                                           // mid-flight of a charged leap
+        Assert.True(player.IsLeaping);
         player.TriggerDamageShake(0.5f);
         player.Die();
         player.Respawn();
+        a = player.transform.position;
+        Scene.Run(0.3f);
+        Assert.True(player.transform.position.y < a.y && Mathf.Abs(player.transform.position.z - a.z) < 0.05f, $"{a} to {player.transform.position}");   // falls straight: the flight ended
         Assert.False(player.IsDead);
         Assert.Equal(100f, player.CurrentHealth);
         Assert.Equal(100f, player.CurrentStamina);
