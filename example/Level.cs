@@ -38,7 +38,7 @@ public static class Level
         Key(new Vector3(-8, 0.8f, -4), KeyItem.KeyColor.Red);
         Pickup<HealthPickup>(new Vector3(4, 0.25f, 3));
         Pickup<StaminaPickup>(new Vector3(5, 0.25f, 3));
-        Pickup<ChargePickup>(new Vector3(6, 0.25f, 3));
+        Pickup<LeapPickup>(new Vector3(6, 0.25f, 3));
         Crate(new Vector3(-3, 0.5f, 4));
         KillZone(new Vector3(20, 0.5f, -20));
         Teleport(new Vector3(-20, 1, -20), new Vector3(0, 0, 25));

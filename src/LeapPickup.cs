@@ -18,6 +18,10 @@ public class ChargePickup : MonoBehaviour
     }
 }
 
-public class LeapPickup
+/// <summary>
+/// The leap-charge pickup as a designer adds it: the component this file is named for, which
+/// works as the ChargePickup above.
+/// </summary>
+public class LeapPickup : ChargePickup
 {
 }

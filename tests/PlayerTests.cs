@@ -268,7 +268,7 @@ public class PlayerTests
             Level.Hud();
             health = Level.Pickup<HealthPickup>(new Vector3(3, 0.25f, 0));
             stamina = Level.Pickup<StaminaPickup>(new Vector3(4, 0.25f, 0));
-            charge = Level.Pickup<ChargePickup>(new Vector3(5, 0.25f, 0));
+            charge = Level.Pickup<LeapPickup>(new Vector3(5, 0.25f, 0));    // the component its file names
         });
         var effect = GameObject.Find("HealingEffect").GetComponent<Image>();
         Scene.Run(0.6f);
