@@ -125,7 +125,7 @@ public class FlyAudio : MonoBehaviour
 
         // Reset happens only after awareness drains to zero, so the lost clip plays only if an
         // alert was reached, and both stages can fire again afterwards.
-        if (wasSuspicious && awareness <= 0f)
+        if ((wasSuspicious || wasAlerted) && awareness <= 0f)
         {
             if (wasAlerted) PlayRandomSFX(lostClips);
             wasSuspicious = false;

@@ -230,6 +230,11 @@ public class HintTriggerZone : MonoBehaviour
         {
             HideHint();
         }
+        else if (hideOnExit && fadeCoroutine != null)
+        {
+            // Still in its show delay: cancelled, so it never appears after the player has left.
+            HideHintImmediate();
+        }
     }
     
     private bool IsPlayer(Collider other)
@@ -258,9 +263,9 @@ public class HintTriggerZone : MonoBehaviour
         if (hintCanvasGroup == null) return;
         if (isShowing) return;
         
-        // Only one hint is on screen at a time. Another zone's visible hint is cut off at once,
-        // with no fade, sound or destroy.
-        if (currentActiveZone != null && currentActiveZone != this && currentActiveZone.isShowing)
+        // Only one hint is on screen at a time. Another zone's hint, shown or still in its delay,
+        // is cut off at once, with no fade, sound or destroy.
+        if (currentActiveZone != null && currentActiveZone != this)
         {
             currentActiveZone.HideHintImmediate();
         }
@@ -322,8 +327,7 @@ public class HintTriggerZone : MonoBehaviour
     
     /// <summary>
     /// WaitForSeconds uses scaled time, while the fade below uses unscaled time. Leaving the zone
-    /// during the delay does not cancel it, because OnTriggerExit only hides once isShowing is
-    /// true.
+    /// during the delay cancels it when hideOnExit is set.
     /// </summary>
     private IEnumerator FadeIn()
     {

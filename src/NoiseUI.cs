@@ -62,6 +62,7 @@ public class NoiseUI : MonoBehaviour
         // balance toward zero; with both vectors flat, the dot product is the sideways share of
         // the direction.
         dirToSound.y = 0; // Ignore height for ear balance
+        dirToSound.Normalize();
 
         Vector3 camRight = mainCamera.transform.right;
         camRight.y = 0;

@@ -128,9 +128,10 @@ public class SpeedEffectUI : MonoBehaviour
 
     private void CalculateSpeed()
     {
+        // Speed is measured from position change rather than read from the controller; with a
+        // zero deltaTime (paused) the last speed is kept.
+        if (Time.deltaTime <= 0f) return;
         Vector3 currentPosition = playerController.transform.position;
-        // Speed is measured from position change rather than read from the controller; a zero
-        // deltaTime would make this divide by zero.
         Vector3 displacement = (currentPosition - lastPosition) / Time.deltaTime;
         lastPosition = currentPosition;
 

@@ -335,7 +335,7 @@ public class TongueGrappleSystem : MonoBehaviour
         StartVisuals(hit.point, hit.normal);
         chest.OpenChest(transform.position);
         // String-based Invoke; renaming StopGrapple breaks this silently. A manual stop within 0.5
-        // s leaves this pending call, which then stops whatever grapple is active.
+        // s cancels this pending call in StopGrapple.
         Invoke("StopGrapple", 0.5f);
     }
 
@@ -361,6 +361,7 @@ public class TongueGrappleSystem : MonoBehaviour
 
     private void StopGrapple()
     {
+        CancelInvoke("StopGrapple");
         isGrappling = false;
         isAnimatingShot = false;
         lineRenderer.enabled = false;

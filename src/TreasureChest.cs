@@ -78,7 +78,7 @@ public class TreasureChest : MonoBehaviour
         // Flattened so the player's height does not tilt the jump; the mostly-up vector keeps the
         // hop near vertical.
         dir.y = 0; 
-        Vector3 jumpDirection = (Vector3.up * 1.5f + dir * 0.2f).normalized;
+        Vector3 jumpDirection = (Vector3.up * 1.5f + dir.normalized * 0.2f).normalized;
 
         // Cleared first so the velocity change gives the same jump regardless of existing motion.
         rb.linearVelocity = Vector3.zero; 

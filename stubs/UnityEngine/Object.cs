@@ -183,6 +183,7 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
         public void Invoke(string method, float time) => Engine.AddInvoke(this, method, time);
+        public void CancelInvoke(string method) => Engine.CancelInvoke(this, method);
     }
 
     public class ScriptableObject : Object
