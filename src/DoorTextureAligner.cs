@@ -94,10 +94,8 @@ public class DoorTextureAligner : MonoBehaviour
             
             // 1. Рассчитываем базовые UV (0..1): Y — вертикаль (V), X — горизонталь (U)
             
-            float v_coord;
-            
             // Универсальный расчет UV для Y (вертикаль)
-            v_coord = (v.y - center.y) / size.y + 0.5f;
+            float vCoord = (v.y - center.y) / size.y + 0.5f;
 
             // 2. Определяем сторону по нормали: Z+ — лицо, Z- — тыл, остальное — боковые грани
 
@@ -109,7 +107,7 @@ public class DoorTextureAligner : MonoBehaviour
                 // Флип горизонтали если нужно
                 if (flipHorizontal) rawU = 1f - rawU;
 
-                uvs[i] = new Vector2(rawU, v_coord);
+                uvs[i] = new Vector2(rawU, vCoord);
             }
             else if (n.z < -0.5f) // Тыл (спиной)
             {
@@ -129,14 +127,14 @@ public class DoorTextureAligner : MonoBehaviour
                     if (flipHorizontal) rawU = 1f - rawU;
                 }
 
-                uvs[i] = new Vector2(rawU, v_coord);
+                uvs[i] = new Vector2(rawU, vCoord);
             }
             else
             {
                 // Боковые грани (толщина) или торцы
                 // Просто проецируем по Z
                 float rawU = (v.z - center.z) / size.z + 0.5f;
-                uvs[i] = new Vector2(rawU, v_coord);
+                uvs[i] = new Vector2(rawU, vCoord);
             }
         }
 

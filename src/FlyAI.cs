@@ -667,12 +667,10 @@ public class FlyAI : MonoBehaviour
 
         Vector3 targetPos = playerHead.position;
 
-        Vector3 finalTarget = targetPos;
-
         GameObject proj = Instantiate(projectilePrefab, transform.position + (transform.forward * 0.5f), Quaternion.identity);
         Rigidbody rb = proj.GetComponent<Rigidbody>();
         
-        Vector3 direction = (finalTarget - transform.position).normalized;
+        Vector3 direction = (targetPos - transform.position).normalized;
         // A small random deviation makes shots not perfectly accurate; the direction is not
         // normalized again, so speed varies slightly.
         direction += Random.insideUnitSphere * 0.05f; 

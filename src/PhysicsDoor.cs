@@ -140,7 +140,7 @@ public class PhysicsDoor : MonoBehaviour
 
         // Volume and pitch follow the door's angular speed: with the defaults, speed 2.55 gives t
         // of about 0.5, so volume about 0.4 and pitch 1.0.
-        float vel = Mathf.Abs(rb.angularVelocity.magnitude);
+        float vel = rb.angularVelocity.magnitude;
 
         if (vel > minVelocityForSound)
         {

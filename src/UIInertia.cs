@@ -346,9 +346,8 @@ public class UIInertia : MonoBehaviour
         
         targetScale = Vector3.one;
         
-        // velocity.magnitude is never negative, so Abs has no effect; at 1000 units per second and
-        // 0.02 the scale is 0.98.
-        float movementFactor = 1f - Mathf.Abs(velocity.magnitude) * scaleOnMove * 0.001f;
+        // At 1000 units per second and 0.02 the scale is 0.98.
+        float movementFactor = 1f - velocity.magnitude * scaleOnMove * 0.001f;
         movementFactor = Mathf.Clamp(movementFactor, 0.9f, 1.1f);
         
         // Width grows by half the squash while height shrinks by all of it; a negative jump value
