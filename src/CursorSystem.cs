@@ -232,15 +232,15 @@ public class CursorSystem : MonoBehaviour
 
         // Top-left corner of a square centred on screen: 1920 wide with size 64*1.2=76.8 gives x =
         // 921.6.
-        float centerX = (Screen.width - sizeWithScale) / 2f;
-        float centerY = (Screen.height - sizeWithScale) / 2f;
+        float cornerX = (Screen.width - sizeWithScale) / 2f;
+        float cornerY = (Screen.height - sizeWithScale) / 2f;
 
         // Применяем цвет с прозрачностью
         Color colorWithAlpha = currentColor;
         colorWithAlpha.a = currentAlpha;
         GUI.color = colorWithAlpha;
 
-        Rect cursorRect = new Rect(centerX, centerY, sizeWithScale, sizeWithScale);
+        Rect cursorRect = new Rect(cornerX, cornerY, sizeWithScale, sizeWithScale);
         GUI.DrawTexture(cursorRect, activeTexture, ScaleMode.ScaleToFit);
 
         // GUI.color is global IMGUI state, so it is reset here, otherwise any later OnGUI draw

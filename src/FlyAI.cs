@@ -175,11 +175,11 @@ public class FlyAI : MonoBehaviour
     {
         if (currentState == AIState.AttackDash)
         {
-            PlayerController player = collision.gameObject.GetComponent<PlayerController>();
+            PlayerController hitPlayer = collision.gameObject.GetComponent<PlayerController>();
             
-            if (player != null)
+            if (hitPlayer != null)
             {
-                player.TakeDamage(attackDamage);
+                hitPlayer.TakeDamage(attackDamage);
                 // After a hit the enemy bounces back along the dash line and enters the full
                 // attack cooldown.
                 rb.AddForce(-dashDirection * 15f, ForceMode.Impulse);
@@ -668,16 +668,16 @@ public class FlyAI : MonoBehaviour
         Vector3 targetPos = playerHead.position;
 
         GameObject proj = Instantiate(projectilePrefab, transform.position + (transform.forward * 0.5f), Quaternion.identity);
-        Rigidbody rb = proj.GetComponent<Rigidbody>();
+        Rigidbody projectileRb = proj.GetComponent<Rigidbody>();
         
         Vector3 direction = (targetPos - transform.position).normalized;
         // A small random deviation makes shots not perfectly accurate; the direction is not
         // normalized again, so speed varies slightly.
         direction += Random.insideUnitSphere * 0.05f; 
 
-        if (rb)
+        if (projectileRb)
         {
-            rb.linearVelocity = direction * projectileSpeed;
+            projectileRb.linearVelocity = direction * projectileSpeed;
         }
     }
 

@@ -543,7 +543,7 @@ public class JumpTrajectoryPredictor : MonoBehaviour
             trajectoryLine.positionCount = computedPathLength;
 
             // Точка, от которой тянутся щупальца (от плеча с изменяемым смещением)
-            Vector3 camPos = playerCamera.position
+            Vector3 shoulderPos = playerCamera.position
                            + playerCamera.right * visualSideOffset
                            + playerCamera.up * visualHeightOffset
                            - playerCamera.forward * visualBackOffset;
@@ -559,7 +559,7 @@ public class JumpTrajectoryPredictor : MonoBehaviour
                     float t = (float)i / visualBlendCount;
                     
                     // Линейная интерполяция мотает эти точки к центру камеры
-                    pt = Vector3.Lerp(camPos, pt, t);
+                    pt = Vector3.Lerp(shoulderPos, pt, t);
                 }
 
                 trajectoryLine.SetPosition(i, pt);

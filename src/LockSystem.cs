@@ -161,21 +161,21 @@ public class LockSystem : MonoBehaviour
     /// </summary>
     private void SetDoorLocked(bool isLocked)
     {
-        var door = targetDoor.GetComponent<Rigidbody>();
+        var doorRb = targetDoor.GetComponent<Rigidbody>();
 
         if (isLocked)
         {
             targetDoor.enabled = false;
-            if (door)
+            if (doorRb)
             {
-                door.isKinematic = true;
+                doorRb.isKinematic = true;
             }
         }
         else
         {
-            if (door)
+            if (doorRb)
             {
-                door.isKinematic = false;
+                doorRb.isKinematic = false;
             }
 
             targetDoor.enabled = true;

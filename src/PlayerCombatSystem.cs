@@ -151,15 +151,15 @@ public class PlayerCombatSystem : MonoBehaviour
         // hits before this one.
         bool isFinisher = CheckForFinisher(isLeft);
 
-        float dmg = punchDamage;
-        float frc = punchForce;
-        float cd = punchCooldown;
+        float damage = punchDamage;
+        float force = punchForce;
+        float cooldown = punchCooldown;
 
         if (isFinisher)
         {
-            dmg *= finisherDamageMultiplier;
-            frc *= finisherForceMultiplier;
-            cd = finisherCooldown;
+            damage *= finisherDamageMultiplier;
+            force *= finisherForceMultiplier;
+            cooldown = finisherCooldown;
             
             // A finisher empties the history, so a new finisher needs three more ordinary hits
             // first.
@@ -180,10 +180,10 @@ public class PlayerCombatSystem : MonoBehaviour
 
         // A finisher uses its own cooldown instead of the usual one, so the next punch waits 1.0 s
         // rather than 0.4 s.
-        nextPunchTime = Time.time + cd;
+        nextPunchTime = Time.time + cooldown;
         lastPunchTime = Time.time;
 
-        CheckHit(dmg, frc, isFinisher);
+        CheckHit(damage, force, isFinisher);
     }
 
     private void UpdateAttackHistory(bool isLeft)

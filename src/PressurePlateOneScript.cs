@@ -327,12 +327,12 @@ public class PressurePlateOneScript : MonoBehaviour
         
         Color target = isPressed ? obj.activeColor : obj.startColor;
         // Looked up again on every call instead of caching it, matching the choice made in Awake.
-        string n = obj.materialInstance.HasProperty("_BaseColor") ? "_BaseColor" : "_Color";
-        Color current = obj.materialInstance.GetColor(n);
+        string propName = obj.materialInstance.HasProperty("_BaseColor") ? "_BaseColor" : "_Color";
+        Color current = obj.materialInstance.GetColor(propName);
         
         if (!ColorApproximatelyEqual(current, target, 0.01f))
         {
-            obj.materialInstance.SetColor(n, Color.Lerp(current, target, Time.deltaTime * 5f));
+            obj.materialInstance.SetColor(propName, Color.Lerp(current, target, Time.deltaTime * 5f));
         }
     }
 

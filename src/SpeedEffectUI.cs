@@ -132,10 +132,10 @@ public class SpeedEffectUI : MonoBehaviour
         // zero deltaTime (paused) the last speed is kept.
         if (Time.deltaTime <= 0f) return;
         Vector3 currentPosition = playerController.transform.position;
-        Vector3 displacement = (currentPosition - lastPosition) / Time.deltaTime;
+        Vector3 velocity = (currentPosition - lastPosition) / Time.deltaTime;
         lastPosition = currentPosition;
 
-        currentSpeed = displacement.magnitude;
+        currentSpeed = velocity.magnitude;
 
         // Корректируем скорость при падении, используя VerticalVelocity как дополнительную проверку
         if (!playerController.IsGrounded)

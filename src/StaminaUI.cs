@@ -170,14 +170,14 @@ public class StaminaUI : MonoBehaviour
         pulseTimer += Time.deltaTime * pulseSpeed;
 
         float pulseValue = 1f + Mathf.Sin(pulseTimer) * pulseIntensity;
-        // Runs at twice the frequency of pulseValue but, despite its name, is applied as scale.
-        float pulseAlpha = 1f + Mathf.Sin(pulseTimer * 2f) * pulseIntensity;
+        // Runs at twice the frequency of pulseValue; applied as scale to the exhausted stamina bar.
+        float fastPulseValue = 1f + Mathf.Sin(pulseTimer * 2f) * pulseIntensity;
 
         // Пульс стамины
         if (player.IsExhausted)
         {
-            ApplyPulse(staminaFillImage, pulseAlpha);
-            ApplyPulse(staminaOutlineImage, pulseAlpha);
+            ApplyPulse(staminaFillImage, fastPulseValue);
+            ApplyPulse(staminaOutlineImage, fastPulseValue);
         }
         else
         {

@@ -500,7 +500,7 @@ public class TongueGrappleSystem : MonoBehaviour
         float dt = Time.deltaTime;
         Vector3 handPos = GetTongueOrigin();
 
-        bool isConstructMode = combatSystem != null && combatSystem.IsCombatMode;
+        bool isCombatMode = combatSystem != null && combatSystem.IsCombatMode;
 
         // --- БЛОК АВТОМАТИЧЕСКОГО ПРИТЯГИВАНИЯ КОНСУМАБЛОВ ---
         if (currentConsumable != null || currentStaminaConsumable != null || currentChargeConsumable != null)
@@ -526,7 +526,7 @@ public class TongueGrappleSystem : MonoBehaviour
         // ----------------------------------------------------
         else
         {
-            if (isConstructMode)
+            if (isCombatMode)
             {
                 float scroll = Input.GetAxis("Mouse ScrollWheel");
                 // Scroll up pushes an item away here, opposite to the swing where scroll up
