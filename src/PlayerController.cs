@@ -382,7 +382,7 @@ public class PlayerController : MonoBehaviour
         GatherInput();
         HandleCoyoteTime();
         HandleJumpBuffer();
-        DetectClimbableWall();
+        ResetClimbableWallContact();
         HandleStamina();
         HandleHealth();
         HandleSlowEffect();
@@ -471,7 +471,7 @@ public class PlayerController : MonoBehaviour
         }
     }
     
-    private void DetectClimbableWall()
+    private void ResetClimbableWallContact()
     {
         // Cleared at the start of every frame. Only OnControllerColliderHit, which is raised from
         // inside controller.Move, sets it again.

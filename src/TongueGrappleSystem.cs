@@ -76,7 +76,7 @@ public class TongueGrappleSystem : MonoBehaviour
     private Rigidbody caughtEnemyRb = null; 
     private FlyAI caughtEnemyAI = null;
     private TreasureChest currentChest = null;
-    private HealthPickup currentConsumable = null;
+    private HealthPickup currentHealthConsumable = null;
     private StaminaPickup currentStaminaConsumable = null;
     private ChargePickup currentChargeConsumable = null;
     
@@ -280,7 +280,7 @@ public class TongueGrappleSystem : MonoBehaviour
         currentRopeLength = Vector3.Distance(transform.position, grapplePoint);
         
         caughtItemRb = targetRb;
-        currentConsumable = targetRb.GetComponent<HealthPickup>();
+        currentHealthConsumable = targetRb.GetComponent<HealthPickup>();
         currentStaminaConsumable = targetRb.GetComponent<StaminaPickup>();
         currentChargeConsumable = targetRb.GetComponent<ChargePickup>();
 
@@ -366,7 +366,7 @@ public class TongueGrappleSystem : MonoBehaviour
         isAnimatingShot = false;
         lineRenderer.enabled = false;
         
-        currentConsumable = null;
+        currentHealthConsumable = null;
         currentStaminaConsumable = null;
         currentChargeConsumable = null;
         currentChest = null;
@@ -503,7 +503,7 @@ public class TongueGrappleSystem : MonoBehaviour
         bool isCombatMode = combatSystem != null && combatSystem.IsCombatMode;
 
         // --- БЛОК АВТОМАТИЧЕСКОГО ПРИТЯГИВАНИЯ КОНСУМАБЛОВ ---
-        if (currentConsumable != null || currentStaminaConsumable != null || currentChargeConsumable != null)
+        if (currentHealthConsumable != null || currentStaminaConsumable != null || currentChargeConsumable != null)
         {
             // Consumables reel in at double speed regardless of input, and the floor of 0.1 keeps
             // the target just in front of the mouth.
@@ -515,7 +515,7 @@ public class TongueGrappleSystem : MonoBehaviour
             if (Vector3.Distance(caughtItemRb.position, handPos) < 0.8f)
             {
                 // Подобрали! Пьем и выключаемся.
-                if (currentConsumable) currentConsumable.Consume(playerController);
+                if (currentHealthConsumable) currentHealthConsumable.Consume(playerController);
                 if (currentStaminaConsumable) currentStaminaConsumable.Consume(playerController);
                 if (currentChargeConsumable) currentChargeConsumable.Consume(playerController);
                 
@@ -557,7 +557,7 @@ public class TongueGrappleSystem : MonoBehaviour
         }
 
         Vector3 direction = targetPos - caughtItemRb.position;
-        float correctionMultiplier = (currentConsumable != null || currentStaminaConsumable != null || currentChargeConsumable != null) ? itemCorrectionForce * 2f : itemCorrectionForce;
+        float correctionMultiplier = (currentHealthConsumable != null || currentStaminaConsumable != null || currentChargeConsumable != null) ? itemCorrectionForce * 2f : itemCorrectionForce;
         Vector3 forceVector = direction * correctionMultiplier;
 
         // Velocity cap of 40 keeps a far target from flinging the item; e.g. 5 units off at force
