@@ -230,7 +230,7 @@ public class FlyAI : MonoBehaviour
     #endregion
     #region BrainSystem
     /// <summary>
-    /// AIHearing вызывает это, когда враг слышит шум настолько громко, что "узнает" игрока напрямую.
+    /// EnemyHealth (при ударе) и TongueGrappleSystem (при отпускании языка) вызывают это, чтобы враг сразу "узнал" игрока.
     /// </summary>
     public void TriggerAggro()
     {

@@ -159,7 +159,7 @@ public class PlayerController : MonoBehaviour
     private float distanceTraveled;
     private float totalPathLength;
     
-    // External Control (для CableHookLauncher)
+    // External Control (для TongueGrappleSystem, WallClimbingSystem, TeleportZone)
     private bool isExternalControl;
     private bool isCameraLocked;
     
@@ -251,7 +251,7 @@ public class PlayerController : MonoBehaviour
     public float VerticalVelocity => verticalVelocity;
     
     /// <summary>
-    /// Включает внешний контроль над движением (для CableHookLauncher)
+    /// Включает внешний контроль над движением (для TongueGrappleSystem, WallClimbingSystem, TeleportZone)
     /// Когда true - PlayerController не обрабатывает HandleMovement() и HandleJump()
     /// </summary>
     public bool IsExternalControl 

@@ -125,7 +125,7 @@ public class StealthManager : MonoBehaviour
         else if (MaxAwareness <= 0f)
         {
             IsDetected = false;
-            // ВАЖНО: Мы НЕ сбрасываем MaxAwareness в 0! Пусть стакан (HUD) плавно сам падает в HUD.AwarenessOverlay.cs
+            // ВАЖНО: Мы НЕ сбрасываем MaxAwareness в 0! Пусть стакан (HUD) плавно сам падает в StealthUI.cs
         }
     }
 

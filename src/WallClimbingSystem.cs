@@ -129,7 +129,7 @@ public class WallClimbingSystem : MonoBehaviour
     public bool RightPawCanGrip => rightPawCanGrip;
     public bool ShowModeToggle => isClimbing && (leftPawOnWall || rightPawOnWall);
     
-    // === ДЛЯ PAWINDICATOR ===
+    // === ДЛЯ WallClimbingUI ===
     /// <summary>Игрок рядом со стеной И смотрит на неё.</summary>
     public bool IsNearWall => isNearWall && isFacingWall;
     
